@@ -47,7 +47,7 @@ namespace GarriNor
             return null;
         }
 
-        public static int[] ReadBuffer(GattValueChangedEventArgs args)
+        public static ushort[] ReadBuffer(GattValueChangedEventArgs args)
         {
             byte[] m_Data = new byte[args.CharacteristicValue.Length];
             DataReader.FromBuffer(args.CharacteristicValue).ReadBytes(m_Data);
@@ -64,12 +64,12 @@ namespace GarriNor
                     int m_CardColorData = (int)((int)m_Data[7]);
                     int m_CardNameData = (int)(((int)m_Data[8] << 8) | (int)m_Data[9]);
 
-                    return new int[] { m_CardColorData, m_CardNameData };
+                    return new ushort[] { (ushort)m_CardColorData, (ushort)m_CardNameData };
                 }
             }
 
             // Any other packet yields {0, 0}.
-            return new int[2];
+            return new ushort[2];
         }
         
         /// <summary>

@@ -132,6 +132,17 @@ namespace GarriNor
         public static readonly ushort CARD_MUSICREST = 7;
 
         /// <summary>
+        /// Card codes that open and close a sequence: the main program runs from the start card to
+        /// the stop card, the sound card opens and closes the music sub-program, and each function
+        /// card opens and closes its own function (4055 function 1, 4064 function 2).
+        /// </summary>
+        public const ushort CARD_START = 4001;
+        public const ushort CARD_STOP = 4002;
+        public const ushort CARD_MUSICSTOP = 4060;
+        public const ushort CARD_FUNCTIONSTOP = 4055;
+        public const ushort CARD_FUNCTIONRETURN = 4064;
+
+        /// <summary>
         /// This is the full card list used for the "all" category. Its order differs from OidCode,
         /// so a position here is not a card code: entry 2 is motion-4005 while OidCode[2] is 4006.
         /// The code is the number in the file name. Repeat start and repeat end appear twice, once

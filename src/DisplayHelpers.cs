@@ -51,3 +51,34 @@ namespace GarriNor
         }
     }
 }
+
+namespace GarriNor
+{
+    /// <summary>
+    /// Bluetooth SIG short IDs of the services a device like the robot exposes, by name.
+    /// </summary>
+    public enum GattNativeServiceUuid : ushort
+    {
+        GenericAccess = 0x1800,
+        GenericAttribute = 0x1801,
+        DeviceInformation = 0x180A,
+        Battery = 0x180F
+    }
+
+    /// <summary>
+    /// Bluetooth SIG short IDs of the characteristics a device like the robot exposes, by name.
+    /// </summary>
+    public enum GattNativeCharacteristicUuid : ushort
+    {
+        DeviceName = 0x2A00,
+        Appearance = 0x2A01,
+        ServiceChanged = 0x2A05,
+        BatteryLevel = 0x2A19,
+        ModelNumberString = 0x2A24,
+        SerialNumberString = 0x2A25,
+        FirmwareRevisionString = 0x2A26,
+        HardwareRevisionString = 0x2A27,
+        SoftwareRevisionString = 0x2A28,
+        ManufacturerNameString = 0x2A29
+    }
+}

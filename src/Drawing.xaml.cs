@@ -292,7 +292,7 @@ namespace GarriNor
             if (ListBox_DrawingData.SelectedIndex < 0 || DrawingDataInsertAtIndex > 0) return;
 
             ushort selectedCode = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)ListBox_DrawingData.Items[ListBox_DrawingData.SelectedIndex]);
-            (string? cardMean, ushort[]? cardValue, string parameterMean) = XMLDocument.GetCardTypeDefault(selectedCode);  
+            (ushort cardMean, ushort[]? cardValue) = XMLDocument.GetCardTypeDefault(selectedCode);  
         }
 
         private void Image_DrawingCategoryDefault_MouseDown(object sender, MouseButtonEventArgs e)

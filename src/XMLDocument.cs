@@ -414,7 +414,7 @@ namespace GarriNor
         /// offset from 5110 in the third entry, so card 5113 gives 3, with 0x78 (120) in the last
         /// entry.
         /// </summary>
-        public static (ushort, ushort[]) GetCardTypeDefault(ushort OidCode)
+        public static (ushort, ushort[] CardType) GetCardTypeDefault(ushort OidCode)
         {
             // The explicit ranges are tested before the Commands.MusicNotes table. A code that is
             // both in a range and in the table therefore gets the range type.
@@ -453,7 +453,7 @@ namespace GarriNor
                 {
                     // The key is 37 plus the position of the code in Commands.MusicNotes, so the
                     // table order fixes the key. For example, the third entry gives key 39.
-                    ushort code = Commands.MusicNotes[i];
+                    ushort code = (ushort)Commands.MusicNotes[i];
                     if (OidCode == code)
                         // {0, 37, 3, 120} Cheering
                         return (Constants.CARD_MUSICNOTE, new ushort[4] { 0, (ushort)(37 + i), 0x3, 0x78 });

@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace GarriNor {
+    public partial class App : Application {
+    }
+}
