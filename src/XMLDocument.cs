@@ -606,9 +606,9 @@ namespace GarriNor
                 if (CodingData[blockIndex] != null)  
                 {   // Create a new block node
                     (ushort type, string[] attribute, int[] value) = GetAttributeValue(CodingData[blockIndex]);
-                    // Music note cards write four parameter attributes; every other card writes
-                    // only the first two.
-                    if (type == Constants.CARD_MUSICNOTE)
+                    // Music note and rest cards write four parameter attributes; every other card
+                    // writes only the first two.
+                    if (type == Constants.CARD_MUSICNOTE || type == Constants.CARD_MUSICREST)
                     {
                         string note = Commands.GetCardName(CodingData[blockIndex][0]);
                         firstLevel = new("Activity",
@@ -643,7 +643,7 @@ namespace GarriNor
                 {   // For each block of coding for all music cards
                     (ushort type, string[] attribute, int[] value) = GetAttributeValue(MusicData[blockIndex]);
                     string name = Commands.GetCardName(MusicData[blockIndex][0]);
-                    if (type == Constants.CARD_MUSICNOTE)
+                    if (type == Constants.CARD_MUSICNOTE || type == Constants.CARD_MUSICREST)
                     {
                         firstLevel = new("Activity",
                             new XAttribute("Sound", MusicData[blockIndex][0].ToString()),       // XML attribute
@@ -678,7 +678,7 @@ namespace GarriNor
                     {   // For each function candidate to save in the file
                         (ushort type, string[] attribute, int[] value) = GetAttributeValue(FunctionData[f][blockIndex]);
                         string name = Commands.GetCardName(FunctionData[f][blockIndex][0]);
-                        if (type == Constants.CARD_MUSICNOTE)
+                        if (type == Constants.CARD_MUSICNOTE || type == Constants.CARD_MUSICREST)
                         {
                             firstLevel = new("Activity",
                                 new XAttribute("Function" + (f + 1).ToString(),
