@@ -59,6 +59,7 @@ namespace GarriNor
 
             // Create Play Button
             ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
+            this.Image_ButtonCodingPython.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.ButtonCodingPython));
 
             this.DispatcherThreadButtonCodingEvent.Tick += OnButtonCodingEvent;       // Tick 이벤트 핸들러 작성
             this.DispatcherThreadButtonCodingEvent.Interval = TimeSpan.FromSeconds(0.5); // 시간 간격 지정 500 msec

@@ -118,6 +118,12 @@ public partial class CardCoding
         // Highlights the first category. The stored index already starts at 0, so that image is
         // reset and then coloured.
         DispatcherToChangeCategoryImageSource(0);
+        Image_CardCodingCategoryMotion.Source = new BitmapImage(new Uri(Constants.CardCodingCategoryGroupImage[1]));
+        Image_CardCodingCategoryMusic.Source = new BitmapImage(new Uri(Constants.CardCodingCategoryGroupImage[2]));
+        Image_CardCodingCategoryNumber.Source = new BitmapImage(new Uri(Constants.CardCodingCategoryGroupImage[3]));
+        Image_CardCodingCategoryTool.Source = new BitmapImage(new Uri(Constants.CardCodingCategoryGroupImage[4]));
+        Image_CardCodingPython.Source = new BitmapImage(new Uri(Constants.CardCodingPython));
+        DispatcherImageCardCodingEditCardStart(false);
 
         // DispatcherTimer ticks on the UI thread.
         DispatcherThreadCardCodingEvent.Tick +=

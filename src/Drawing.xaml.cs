@@ -69,6 +69,8 @@ namespace GarriNor
             // Play starts grey; it turns blue only once the sequence has an end card.
             ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
             DispatcherToChangeCategoryImageSource(0);
+            Image_DrawingCategoryNumber.Source = new BitmapImage(new Uri(Constants.DrawingCategoryGroupImage[1]));
+            Image_DrawingPython.Source = new BitmapImage(new Uri(Constants.DrawingPython));
 
             DispatcherThreadDrawingEvent.Tick += OnDrawingEvent;
             DispatcherThreadDrawingEvent.Interval = TimeSpan.FromSeconds(0.5);

@@ -41,6 +41,7 @@ namespace GarriNor {
             // Every window reads its strings from this shared document, so it has to load before
             // any of them opens. A missing file throws here, and the path is fixed to English.
             XMLDocument.XmlLanguageDocument = XDocument.Load(Constants.ApplicationPath + "/Xml/language-en.xml");
+            Image_HomeBluetoothIcon.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.HomeBluetoothIcon));
 
             DispatcherThreadMainEvent.Tick += OnMainEvent;
             DispatcherThreadMainEvent.Interval = TimeSpan.FromSeconds(0.5);

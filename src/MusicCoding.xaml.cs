@@ -68,6 +68,8 @@ namespace GarriNor
             // Play starts grey because the tune is still empty.
             ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), System.Windows.Media.Colors.DarkGray, System.Windows.Visibility.Visible, System.Windows.Visibility.Hidden);
             DispatcherToChangeCategoryImageSource(0);
+            Image_MusicCodingCategoryFlatSharp.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.MusicCodingCategoryGroupImage[1]));
+            Image_MusicCodingPython.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.MusicCodingPython));
 
             DispatcherThreadMusicCodingEvent.Tick += OnMusicCodingEvent;
             DispatcherThreadMusicCodingEvent.Interval = TimeSpan.FromSeconds(0.5);
