@@ -72,6 +72,17 @@ public partial class CardCoding
     private readonly DispatcherTimer DispatcherThreadCardCodingEvent =
         new();
 
+    /// <summary>
+    /// True when the card closes the sequence being edited: the stop card in the main program, the
+    /// sound card in the music sub-program, a function card in a function.
+    /// </summary>
+    private bool IsModeClosingCard(ushort oid)
+    {
+        if (MusicCodingAlive != -1) return oid == Constants.CARD_MUSICSTOP;
+        if (FunctionCodingIndex != -1) return oid == Constants.CARD_FUNCTIONSTOP || oid == Constants.CARD_FUNCTIONRETURN;
+        return oid == Constants.CARD_STOP;
+    }
+
     public CardCoding()
     {
         InitializeComponent();
@@ -102,9 +113,11 @@ public partial class CardCoding
             ListBox_CardCodingCodingData.Items[0]);
         // Each row holds five values: the card's oid, then four parameters.
         XMLDocument.CodingData[0] = [oid, 0, 0, 0, 0];
+        XMLDocument.CodingDataCount = 1;
 
         // Sequences are fixed arrays of 200 rows.
         XMLDocument.MusicData = new ushort[200][];
+        XMLDocument.MusicDataCount = 0;
 
         if (BluetoothLEClass.BluetoothLEDeviceName != null)
             Title = XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
@@ -316,19 +329,32 @@ public partial class CardCoding
                     XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
                     "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
             }
-            else if (oidx == Constants.CARD_STOP)
+            else if (IsModeClosingCard(oidx))
             {
+                ListBox_CardCodingCodingData.Items.Insert(count1, ListBox_CardCodingCardList.Items[select0]);
+
+                var cardTypeDefault = XMLDocument.GetCardTypeDefault(oid0).Item2;
                 if (!FunctionCodingAlive && FunctionCodingIndex == -1 && MusicCodingAlive == -1)
                 {
-                    ListBox_CardCodingCodingData.Items.Insert(count1, ListBox_CardCodingCardList.Items[select0]);
-
-                    var cardTypeDefault = XMLDocument.GetCardTypeDefault(oid0).Item2;
-
                     XMLDocument.CodingData[count1] = [oid0, cardTypeDefault[0], cardTypeDefault[1], cardTypeDefault[2],
                             cardTypeDefault[3]];
                     XMLDocument.CodingData[count1 + 1] = [Constants.CARD_STOP, 0, 0, 0, 0];
                     XMLDocument.CodingDataCount = ListBox_CardCodingCodingData.Items.Count;
 
+                }
+                else if (MusicCodingAlive != -1)
+                {
+                    XMLDocument.MusicData[count1] = [oid0, cardTypeDefault[0], cardTypeDefault[1], cardTypeDefault[2],
+                            cardTypeDefault[3]];
+                    XMLDocument.MusicData[count1 + 1] = [oidx, 0, 0, 0, 0];
+                    XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count;
+                }
+                else
+                {
+                    XMLDocument.FunctionData[FunctionCodingIndex][count1] = [oid0, cardTypeDefault[0], cardTypeDefault[1],
+                            cardTypeDefault[2], cardTypeDefault[3]];
+                    XMLDocument.FunctionData[FunctionCodingIndex][count1 + 1] = [oidx, 0, 0, 0, 0];
+                    XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count;
                 }
             }
             else
@@ -469,38 +495,44 @@ public partial class CardCoding
     {
         if (CardCodingDataInsertAtIndex != -1) return;
 
-        CodingStartTime = null;
-
         ListBox_CardCodingCodingData.Items.Clear();
 
-        // In function mode the list restarts with that function's own start card.
-        var startCard = FunctionCodingIndex == -1 ? Constants.CardCodingStartCard : Constants.CardCodingFunctionCard[FunctionCodingIndex];
+        // In function or music mode the list restarts with that mode's own head card.
+        var startCard = MusicCodingAlive != -1 ? Constants.CardCodingMusicCard :
+            FunctionCodingIndex == -1 ? Constants.CardCodingStartCard : Constants.CardCodingFunctionCard[FunctionCodingIndex];
 
         ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(startCard) });
         ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel
         { Path = new Uri(Constants.CardCodingAddCard) });
         ListBox_CardCodingCodingData.SelectedIndex = -1;
+        // Row 0 holds the head card, as when the window loads or a mode is entered.
+        var headCard = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)
+            ListBox_CardCodingCodingData.Items[0]);
         if (!FunctionCodingAlive && FunctionCodingIndex == -1 && MusicCodingAlive == -1)
         {
+            CodingStartTime = null;
             XMLDocument.CodingData = new ushort[200][];
-            XMLDocument.CodingDataCount = 0;
+            XMLDocument.CodingData[0] = [headCard, 0, 0, 0, 0];
+            XMLDocument.CodingDataCount = 1;
+
+            ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
+                "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
         }
         else if (MusicCodingAlive != -1)
         {
             XMLDocument.MusicData = new ushort[200][];
-            XMLDocument.MusicDataCount = 0;
+            XMLDocument.MusicData[0] = [headCard, 0, 0, 0, 0];
+            XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count;
         }
         else
         {
             XMLDocument.FunctionData[FunctionCodingIndex] = new ushort[200][];
-            XMLDocument.FunctionDataCount[FunctionCodingIndex] = 0;
+            XMLDocument.FunctionData[FunctionCodingIndex][0] = [headCard, 0, 0, 0, 0];
+            XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count;
         }
 
         // With the panel open, this call closes it.
         if (CardCodingMusicNoteSelectedIndex != -1) DispatcherImageCardCodingEditMusicNote(Constants.CARD_MUSICNOTE);
-
-        ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
-            "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
 
         TextBoxTooltipDelegate(null);
     }
@@ -518,9 +550,10 @@ public partial class CardCoding
             var card1Path = Path.GetFileName(((XMLDocument.DataCollectionModel)
                 ListBox_CardCodingCodingData.Items[count1]).Path.ToString());
 
-            // Deleting a trailing stop card puts the add card back in its place and zeroes its
-            // row. Play is set to gray, because there is now no stop card.
-            if (select0 == count1 && card1Path == Path.GetFileName(Constants.CardCodingStopCard))
+            // Deleting a trailing closing card puts the add card back in its place and zeroes its
+            // row. In the main program Play is set to gray, because there is now no stop card.
+            if (select0 == count1 && IsModeClosingCard(XMLDocument.GetDataCollectionModelOidCode(
+                    (XMLDocument.DataCollectionModel)ListBox_CardCodingCodingData.Items[count1])))
             {
                 // 移除停止卡片的功能
 
@@ -545,7 +578,7 @@ public partial class CardCoding
                     XMLDocument.FunctionData[FunctionCodingIndex][count1] = new ushort[5];
                     XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count - 1;
                 }
-                ButtonContentUpdateDelegate(
+                if (FunctionCodingIndex == -1 && MusicCodingAlive == -1) ButtonContentUpdateDelegate(
                     XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"),
                     Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
             }
@@ -563,14 +596,17 @@ public partial class CardCoding
 
                 // Rows after the removed card move up one place. The list item is removed only
                 // after the data has moved, because the copy lengths use the list count from
-                // before the removal.
+                // before the removal. The cards left are one fewer than before: two fewer than
+                // the items while the add card is still last.
+                var cardsLeft = ListBox_CardCodingCodingData.Items.Count -
+                    (card1Path == Path.GetFileName(Constants.CardCodingAddCard) && select0 < count1 ? 2 : 1);
                 if (!FunctionCodingAlive && FunctionCodingIndex == -1 && MusicCodingAlive == -1)
                 {
                     Array.Copy(newCodingData, select0 + 1, XMLDocument.CodingData, select0,
                         ListBox_CardCodingCodingData.Items.Count - select0);
 
                     XMLDocument.CodingData[count1] = null;
-                    XMLDocument.CodingDataCount = ListBox_CardCodingCodingData.Items.Count - 1;
+                    XMLDocument.CodingDataCount = cardsLeft;
                 }
                 else if (MusicCodingAlive != -1)
                 {
@@ -578,7 +614,7 @@ public partial class CardCoding
                         ListBox_CardCodingCodingData.Items.Count - select0);
 
                     XMLDocument.MusicData[count1] = null;
-                    XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count - 1;
+                    XMLDocument.MusicDataCount = cardsLeft;
                 }
                 else
                 {
@@ -586,7 +622,7 @@ public partial class CardCoding
                         ListBox_CardCodingCodingData.Items.Count - select0);
 
                     XMLDocument.FunctionData[FunctionCodingIndex][count1] = new ushort[5];
-                    XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count - 1;
+                    XMLDocument.FunctionDataCount[FunctionCodingIndex] = cardsLeft;
                 }
                 ListBox_CardCodingCodingData.Items.RemoveAt(select0);
             }
@@ -613,19 +649,19 @@ public partial class CardCoding
                 ListBox_CardCodingCodingData.SelectedIndex = -1;
             else
             {
-                // The trailing item (add card or stop card) is removed, and a placeholder goes
-                // right after the selected card. A stop card is then re-appended so it stays last.
-                // Example: [S, A, B, stop] with A selected gives [S, A, +, B, stop] and an insert
-                // index of 2.
+                // The trailing item (add card or closing card) is removed, and a placeholder goes
+                // right after the selected card. A closing card is then re-appended so it stays
+                // last. Example: [S, A, B, stop] with A selected gives [S, A, +, B, stop] and an
+                // insert index of 2.
+                var last = ListBox_CardCodingCodingData.Items[count1];
                 ListBox_CardCodingCodingData.Items.RemoveAt(ListBox_CardCodingCodingData.Items.Count - 1);
                 ListBox_CardCodingCodingData.Items.Insert(select0 + 1,
                     new XMLDocument.DataCollectionModel { Path = new Uri(Constants.CardCodingAddCard) });
 
                 CardCodingDataInsertAtIndex = select0 + 1;
 
-                if (oid == Constants.CARD_STOP)
-                    ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel
-                    { Path = new Uri(Constants.CardCodingStopCard) });
+                if (IsModeClosingCard(oid))
+                    ListBox_CardCodingCodingData.Items.Add(last);
             }
         }
 
@@ -845,8 +881,7 @@ public partial class CardCoding
                     ListBox_CardCodingCodingData.SelectedIndex = -1;
                     ListBox_CardCodingCodingData.Items.Clear();
 
-                    // Clear All in the main program leaves row 0 null. The start row is restored
-                    // so the rebuild loop can read it.
+                    // The start row is restored if missing, so the rebuild loop can read it.
                     if (XMLDocument.CodingData[0] == null) XMLDocument.CodingData[0] = [Constants.CARD_START, 0, 0, 0, 0];
                     for (int i = 0; i < XMLDocument.CodingDataCount; i++)
                     {
@@ -875,7 +910,7 @@ public partial class CardCoding
     private void Image_CardCodingEditCard_MouseDown(object sender, MouseButtonEventArgs e)
     {
         // 正在編輯音符，不能切換分類按鈕
-        if (CardCodingMusicNoteSelectedIndex != -1) return;
+        if (CardCodingMusicNoteSelectedIndex != -1 || CardCodingDataInsertAtIndex != -1) return;
 
         var SelectedIndex = ListBox_CardCodingCodingData.SelectedIndex;
         // To leave function or music mode, the last item stands in for a selection.
@@ -1275,7 +1310,8 @@ public partial class CardCoding
     /// </summary>
     private async void Image_CardCodingOpen_MouseDown(object sender, MouseButtonEventArgs e)
     {
-        if (FunctionCodingAlive || MusicCodingAlive != -1 || CardCodingMusicNoteSelectedIndex != -1) return;
+        if (FunctionCodingAlive || MusicCodingAlive != -1 || CardCodingMusicNoteSelectedIndex != -1 ||
+            CardCodingDataInsertAtIndex != -1) return;
 
         var openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Filter = "Text (XML Document) (*.xml)|*.xml";
@@ -1370,12 +1406,15 @@ public partial class CardCoding
                         await processMusicNotesAsync();
 
                         var lastCardCode = XMLDocument.CodingData[XMLDocument.CodingDataCount - 1][0];
-                        // An open program gets the add card; a program closed by a stop card makes
-                        // Play ready, but only when a serial number is known.
+                        // An open program gets the add card and a gray Play; a program closed by a
+                        // stop card makes Play ready, but only when a serial number is known.
                         if (lastCardCode != Constants.CARD_STOP)
                         {
                             ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel
                             { Path = new Uri(Constants.CardCodingAddCard) });
+                            ButtonContentUpdateDelegate(
+                                XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"),
+                                Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
                         }
                         else if (BluetoothLEClass.SerialNumber != null)
                         {
