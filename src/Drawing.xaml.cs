@@ -61,7 +61,9 @@ namespace GarriNor
             ushort Code = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)ListBox_DrawingData.Items[0]);
             // DrawingData is parallel to the sequence list: slot i holds code plus four values for
             // list item i.
+            XMLDocument.DrawingData = new ushort[200][];
             XMLDocument.DrawingData[0] = new ushort[5] { Code, 0, 0, 0, 0 };
+            XMLDocument.DrawingDataCount = 1;
 
             if (BluetoothLEClass.BluetoothLEDeviceName != null)
                 Title = XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Drawing_WindowTitle") + BluetoothLEClass.BluetoothLEDeviceName;
@@ -221,11 +223,12 @@ namespace GarriNor
             }
 
             
+            // ItemIndex 1 means only start and placeholder exist, so this is the first real card
+            // and its time is kept as the start time.
+            if (ItemIndex == 1) CodingStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+
             if (DrawingDataInsertAtIndex == -1) //no Insert position, add item to last
             {
-                // ItemIndex 1 means only start and placeholder exist, so this is the first real
-                // card and its time is kept as the start time.
-                if (ItemIndex == 1) CodingStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 // The end card replaces the placeholder and no new placeholder follows. E.g.
                 // [start, A, add] becomes [start, A, end], with DrawingData[2] set to end and
@@ -241,6 +244,16 @@ namespace GarriNor
 
                     // The sequence now has an end card, so Play becomes available.
                     ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
+                }
+                else if (CodingDataLastItem == 4002)
+                {
+                    // A finished drawing keeps its end card last: the card goes before it.
+                    ListBox_DrawingData.Items.Insert(ItemIndex, ListBox_DrawingCardList.Items[ItemSelectedIndex]);
+
+                    ushort[] PreliminaryValues = XMLDocument.GetCardTypeDefault(CodingDataNewItem).Item2;
+                    XMLDocument.DrawingData[ItemIndex] = new ushort[5] { CodingDataNewItem, PreliminaryValues[0], PreliminaryValues[1], PreliminaryValues[2], PreliminaryValues[3] };
+                    XMLDocument.DrawingData[ItemIndex + 1] = new ushort[5] { 4002, 0, 0, 0, 0 };
+                    XMLDocument.DrawingDataCount = ListBox_DrawingData.Items.Count;
                 }
                 else
                 {
@@ -322,7 +335,10 @@ namespace GarriNor
 
         private void Image_DrawingClearAll_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Resets to start plus placeholder. Count 0 also makes Save return without a dialog.
+            if (DrawingDataInsertAtIndex != -1) return;
+
+            // Resets to start plus placeholder. Count 1, the start card alone, also makes Save
+            // return without a dialog.
             CodingStartTime = null;
 
             ListBox_DrawingData.Items.Clear();
@@ -332,7 +348,8 @@ namespace GarriNor
 
             ListBox_DrawingData.SelectedIndex = -1;
             XMLDocument.DrawingData = new ushort[200][];
-            XMLDocument.DrawingDataCount = 0;
+            XMLDocument.DrawingData[0] = new ushort[5] { 4001, 0, 0, 0, 0 };
+            XMLDocument.DrawingDataCount = 1;
 
             ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
             TextBoxTooltipDelegate(null);
@@ -362,15 +379,17 @@ namespace GarriNor
 
                     ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
                 }
-                else if (ItemSelectedIndex > 0 && ItemSelectedIndex <= ItemIndex)
+                else if (ItemSelectedIndex > 0 && ItemSelectedIndex < ItemIndex)
                 {
                     ListBox_DrawingData.Items.RemoveAt(ItemSelectedIndex);
 
+                    // The rows after the deleted card move up one place, and the count drops by
+                    // that card.
                     ushort[][] CodingItems = new ushort[200][];
-                    Array.Copy(XMLDocument.DrawingData, 0, CodingItems, 0, ItemIndex);
-                    Array.Copy(XMLDocument.DrawingData, ItemSelectedIndex, CodingItems, ItemSelectedIndex + 1, ItemIndex - ItemSelectedIndex - 1);
-                    XMLDocument.DrawingData[ItemIndex] = new ushort[5];
-                    XMLDocument.DrawingDataCount = ListBox_DrawingData.Items.Count;
+                    Array.Copy(XMLDocument.DrawingData, 0, CodingItems, 0, XMLDocument.DrawingDataCount);
+                    Array.Copy(CodingItems, ItemSelectedIndex + 1, XMLDocument.DrawingData, ItemSelectedIndex, XMLDocument.DrawingDataCount - ItemSelectedIndex - 1);
+                    XMLDocument.DrawingDataCount -= 1;
+                    XMLDocument.DrawingData[XMLDocument.DrawingDataCount] = new ushort[5];
                 }
             }
 
@@ -393,6 +412,9 @@ namespace GarriNor
                 ListBox_DrawingData.Items.Insert(ItemSelectedIndex + 1, new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
 
                 DrawingDataInsertAtIndex = ItemSelectedIndex + 1;
+
+                // An end card is put back so it stays last.
+                if (Code == 4002) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingStopCard) });
 
             }
 
@@ -425,7 +447,8 @@ namespace GarriNor
         }
         private void Image_DrawingOpen_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            
+            if (DrawingDataInsertAtIndex != -1) return;
+
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Filter = "Text (XML Document) (*.xml)|*.xml";
             openFileDialog.FilterIndex = 1;
@@ -453,8 +476,15 @@ namespace GarriNor
                                 if (path != null) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(path) });
                             }
 
-                            // The placeholder follows unless the sequence ends with the end card.
-                            if (XMLDocument.DrawingData[XMLDocument.DrawingDataCount - 1][0] != 4002) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
+                            // The placeholder and a grey Play follow unless the sequence ends with the
+                            // end card, which makes Play ready once a serial number is known.
+                            if (XMLDocument.DrawingData[XMLDocument.DrawingDataCount - 1][0] != 4002)
+                            {
+                                ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
+                                ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
+                            }
+                            else if (BluetoothLEClass.SerialNumber != null)
+                                ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
                             ListBox_DrawingData.SelectedIndex = -1;
                         }
 
