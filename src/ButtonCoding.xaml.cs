@@ -49,6 +49,7 @@ namespace GarriNor
 
             // Fixed capacity of 200 card entries, reset together with the list.
             XMLDocument.ButtonCodingData = new ushort[200][];
+            XMLDocument.ButtonCodingDataCount = 0;
 
             // The device name is appended only when one is known. Otherwise the title stays as set
             // in XAML.
@@ -298,6 +299,9 @@ namespace GarriNor
         }
         private void Image_ButtonCodingClearAll_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            // Refused while an insert placeholder is in the list.
+            if (this.ButtonCodingDataInsertAtIndex != -1) return;
+
             this.CodingStartTime = null;
 
             // Delete, Except AddCard
@@ -412,6 +416,9 @@ namespace GarriNor
 
         private void Image_ButtonCodingOpen_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            // Refused while an insert placeholder is in the list.
+            if (this.ButtonCodingDataInsertAtIndex != -1) return;
+
             // Create OpenFileDialog
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog
             {
@@ -446,6 +453,12 @@ namespace GarriNor
                             }
                             // Add AddCard
                             this.ListBox_ButtonCodingCodingData.Items.Add(new DataCollectionModel() { Path = new Uri(Constants.ButtonCodingAddCard) });
+
+                            // An opened program is ready to play once a serial number is known.
+                            if (BluetoothLEClass.SerialNumber != null)
+                            {
+                                ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
+                            }
                         }
 
                         // The opened file name is passed to the next Save along with the new path.

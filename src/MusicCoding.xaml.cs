@@ -59,6 +59,7 @@ namespace GarriNor
 
             // The tune is held in 200 fixed rows, and MusicDataCount says how many are in use.
             XMLDocument.MusicData = new ushort[200][];
+            XMLDocument.MusicDataCount = 0;
 
             if (Connections.BluetoothLEDeviceName != null)
             {
@@ -358,7 +359,7 @@ namespace GarriNor
 
         private void Image_MusicCodingClearAll_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (MusicCodingMusicNoteSelectedIndex != -1)
+            if (MusicCodingMusicNoteSelectedIndex != -1 || MusicCodingDataInsertAtIndex != -1)
             {
                 return;
             }
@@ -394,8 +395,8 @@ namespace GarriNor
                     ListBox_MusicCodingCodingData.Items.RemoveAt(index);
                     ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
                     _ = XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[index] as XMLDocument.DataCollectionModel);
-                    XMLDocument.CodingData[index] = new ushort[5]; // Number of elements including those with default.
-                    XMLDocument.CodingDataCount = ListBox_MusicCodingCodingData.Items.Count - 1;
+                    XMLDocument.MusicData[index] = new ushort[5]; // Number of elements including those with default.
+                    XMLDocument.MusicDataCount = ListBox_MusicCodingCodingData.Items.Count - 1;
                 }
                 else if (value >= 0 && value < index)
                 {
@@ -655,7 +656,7 @@ namespace GarriNor
 
         private void Image_MusicCodingOpen_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (MusicCodingMusicNoteSelectedIndex != -1)
+            if (MusicCodingMusicNoteSelectedIndex != -1 || MusicCodingDataInsertAtIndex != -1)
             {
                 return;
             }
@@ -694,8 +695,14 @@ namespace GarriNor
                                     ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(path) });
                                 }
                             }
-                            ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
+
+                            // An opened tune is ready to play once a serial number is known.
+                            if (Connections.SerialNumber != null)
+                            {
+                                ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), System.Windows.Media.Colors.DeepSkyBlue, System.Windows.Visibility.Visible, System.Windows.Visibility.Hidden);
+                            }
                         }
+                        ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
 
                         ReadFileName = Path.GetFileName(openFileDialog.FileName);
                         // Opening a file restarts the coding time passed to the next save.
