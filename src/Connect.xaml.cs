@@ -166,7 +166,7 @@ namespace GarriNor {
             }
             else {
                 DeviceInformation removed = ConnectDevices.FirstOrDefault(d => d.Id == removedId);
-                if(removed != null && removed != ListBox_ConnectDevices.SelectedItem) {
+                if(removed != null) {
                     ConnectDevices.Remove(removed);
                 }
             }

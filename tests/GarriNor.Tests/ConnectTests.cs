@@ -51,6 +51,7 @@ namespace GarriNor.Tests
 
             Notifier.Deliver(VersionReply(0xA0, "XX0000000000", "02"));
             Assert.Equal("GB1234567890", BluetoothLEClass.SerialNumber);
+            Assert.False(Commands.GattParseGetVersionReceived(new byte[] { 0xA1, 0, 0, 0xB0, 0, 9, 1, 0, 0 }));
         }
 
         [Fact]

@@ -98,6 +98,19 @@ namespace GarriNor.Tests
         }
 
         [Fact]
+        public void CardFileNames_GiveTheirCodesBothWays()
+        {
+            foreach (string card in Constants.FileCardCodingCardList)
+            {
+                ushort code = XMLDocument.GetDataCollectionModelOidCode(new XMLDocument.DataCollectionModel { Path = new Uri(card) });
+                Assert.Equal(Path.GetFileName(card).Split('-')[1], code.ToString());
+                Assert.Equal(code.ToString(), Path.GetFileName(Commands.GetCardFilePath(code)).Split('-')[1]);
+                Assert.Equal(new Uri(Commands.GetCardFilePath(code)), XMLDocument.GetDataCollectionModelFile(code).Path);
+            }
+            Assert.Equal(0, XMLDocument.GetDataCollectionModelOidCode(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.CardCodingAddCard) }));
+        }
+
+        [Fact]
         public void PythonExport_HoldsTheLengthAndOneRowPerCard()
         {
             XMLDocument.CodingData = Rows(Constants.CARD_START, 4005, 5110, Constants.CARD_STOP);
