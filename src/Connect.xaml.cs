@@ -58,6 +58,10 @@ namespace GarriNor {
                 DeviceWatcherConnect.Stop();
             }
 
+            DetachReadCharacteristicValueChanged();
+        }
+
+        private void DetachReadCharacteristicValueChanged() {
             if(RegisteredOnReadCharacteristicValueChanged == true) {
                 BluetoothLEClass.RegisteredCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged;
                 RegisteredOnReadCharacteristicValueChanged = false;
@@ -107,10 +111,7 @@ namespace GarriNor {
 
                 // A new device replaces the one held before; its read characteristic is not
                 // subscribed yet and its serial number is not known yet.
-                if(RegisteredOnReadCharacteristicValueChanged == true) {
-                    BluetoothLEClass.RegisteredCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged;
-                    RegisteredOnReadCharacteristicValueChanged = false;
-                }
+                DetachReadCharacteristicValueChanged();
                 if(BluetoothLEClass.BluetoothLEDeviceAlive != device) {
                     BluetoothLEClass.BluetoothLEDeviceAlive?.Dispose();
                 }
