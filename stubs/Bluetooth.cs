@@ -8,8 +8,7 @@ namespace Windows.Devices.Bluetooth
 
     public class BluetoothLEDevice : IDisposable
     {
-        public bool Disposed { get; private set; }
-        public void Dispose() => Disposed = true;
+        public void Dispose() { }
     }
 }
 
