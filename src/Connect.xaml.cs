@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -16,10 +17,14 @@ namespace GarriNor {
         /// </summary>
         private DeviceWatcher DeviceWatcherConnect;
         private readonly ObservableCollection<DeviceInformation> ConnectDevices = new ObservableCollection<DeviceInformation>();
+        /// <summary>
+        /// Devices found before their name came; an update lists them once it brings the name.
+        /// </summary>
+        private readonly List<DeviceInformation> UnnamedDevices = new List<DeviceInformation>();
         private bool RegisteredOnReadCharacteristicValueChanged = false;
 
         private delegate void TextBoxStatusCallDelegate(string text);
-        private delegate void DeviceListUpdateCallDelegate(DeviceInformation added, string removedId);
+        private delegate void DeviceListUpdateCallDelegate(DeviceInformation added, DeviceInformationUpdate updated, string removedId);
 
         public Connect() {
             InitializeComponent();
@@ -43,9 +48,9 @@ namespace GarriNor {
                 "(System.Devices.Aep.ProtocolId:=\"{bb7bb05e-5972-42b5-94fc-76eaa7084d49}\")",
                 new string[] { "System.Devices.Aep.DeviceAddress", "System.Devices.Aep.IsConnected" },
                 DeviceInformationKind.AssociationEndpoint);
-            DeviceWatcherConnect.Added += (DeviceWatcher watcher, DeviceInformation device) => DeviceListUpdateDelegate(device, null);
-            DeviceWatcherConnect.Updated += (DeviceWatcher watcher, DeviceInformationUpdate update) => { };
-            DeviceWatcherConnect.Removed += (DeviceWatcher watcher, DeviceInformationUpdate update) => DeviceListUpdateDelegate(null, update.Id);
+            DeviceWatcherConnect.Added += (DeviceWatcher watcher, DeviceInformation device) => DeviceListUpdateDelegate(device, null, null);
+            DeviceWatcherConnect.Updated += (DeviceWatcher watcher, DeviceInformationUpdate update) => DeviceListUpdateDelegate(null, update, null);
+            DeviceWatcherConnect.Removed += (DeviceWatcher watcher, DeviceInformationUpdate update) => DeviceListUpdateDelegate(null, null, update.Id);
             DeviceWatcherConnect.Start();
         }
 
@@ -155,14 +160,27 @@ namespace GarriNor {
             }
         }
 
-        private void DeviceListUpdateDelegate(DeviceInformation added, string removedId) {
+        private void DeviceListUpdateDelegate(DeviceInformation added, DeviceInformationUpdate updated, string removedId) {
             if(base.Dispatcher.CheckAccess() == false) {
                 DeviceListUpdateCallDelegate Delegate = new DeviceListUpdateCallDelegate(DeviceListUpdateDelegate);
-                this.Dispatcher.Invoke(Delegate, new object[] { added, removedId });
+                this.Dispatcher.Invoke(Delegate, new object[] { added, updated, removedId });
             }
             else if(added != null) {
                 if(string.IsNullOrEmpty(added.Name) == false) {
                     ConnectDevices.Add(added);
+                }
+                else {
+                    UnnamedDevices.Add(added);
+                }
+            }
+            else if(updated != null) {
+                DeviceInformation named = UnnamedDevices.FirstOrDefault(d => d.Id == updated.Id);
+                if(named != null) {
+                    named.Update(updated);
+                    if(string.IsNullOrEmpty(named.Name) == false) {
+                        UnnamedDevices.Remove(named);
+                        ConnectDevices.Add(named);
+                    }
                 }
             }
             else {
@@ -170,6 +188,7 @@ namespace GarriNor {
                 if(removed != null) {
                     ConnectDevices.Remove(removed);
                 }
+                UnnamedDevices.RemoveAll(d => d.Id == removedId);
             }
         }
 

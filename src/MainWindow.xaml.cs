@@ -27,9 +27,10 @@ namespace GarriNor {
         }
 
         private async void MainWindow_Closing(object sender, CancelEventArgs e) {
-            // The reboot command is awaited while the device is still held, and the device is
-            // disposed only after that. Environment.Exit then ends the process, so any other open
-            // window closes with it.
+            // The window stays open while the reboot command is awaited with the device still
+            // held, and the device is disposed only after that. Environment.Exit then ends the
+            // process, so this and any other open window close with it.
+            e.Cancel = true;
             await Commands.SetReboot();
 
             DispatcherThreadMainEvent.Stop();
