@@ -323,9 +323,9 @@ public partial class CardCoding
                             cardTypeDefault[2], cardTypeDefault[3]];
                     XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count;
                 }
-                // The main program and music sequences make Play ready once closed; function
-                // sequences do not.
-                if (FunctionCodingIndex == -1) ButtonContentUpdateDelegate(
+                // Only the main program's stop card makes Play ready; closing a function or the
+                // music sequence leaves Play as it was.
+                if (FunctionCodingIndex == -1 && MusicCodingAlive == -1) ButtonContentUpdateDelegate(
                     XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
                     "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
             }
@@ -582,7 +582,7 @@ public partial class CardCoding
                     XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"),
                     Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
             }
-            else if (select0 > 0 && select0 < count1 || FunctionCodingIndex != -1 && select0 > 0)
+            else if (select0 > 0 && select0 < count1)
             {
                 // 移除其他卡片的功能
 
@@ -796,9 +796,9 @@ public partial class CardCoding
                             ListBox_CardCodingCodingData.Items.Count - 1])).Item1;
                     
                     // A count of 2 is what entering an empty function sets (its start card plus
-                    // the placeholder). Such a function is dropped when its last item is not a
-                    // function card.
-                    if (cardType != Constants.CARD_FUNCTION && XMLDocument.FunctionDataCount[FunctionCodingIndex] == 2)
+                    // the placeholder), and deleting the closing card of an empty function leaves
+                    // 1. Such a function is dropped when its last item is not a function card.
+                    if (cardType != Constants.CARD_FUNCTION && XMLDocument.FunctionDataCount[FunctionCodingIndex] <= 2)
                     {
                         XMLDocument.FunctionData[FunctionCodingIndex] = new ushort[200][];
                         XMLDocument.FunctionDataCount[FunctionCodingIndex] = 0;
@@ -869,10 +869,11 @@ public partial class CardCoding
 
                     var cardType = XMLDocument.GetCardTypeDefault(XMLDocument.GetDataCollectionModelOidCode(
                         (XMLDocument.DataCollectionModel)
-                        ListBox_CardCodingCodingData.Items[SelectedIndex])).Item1;
-                    // As with functions, a music sequence left at the count of 2 set when it was
-                    // entered is discarded.
-                    if (cardType != Constants.CARD_SOUND && XMLDocument.MusicDataCount == 2)
+                        ListBox_CardCodingCodingData.Items[
+                            ListBox_CardCodingCodingData.Items.Count - 1])).Item1;
+                    // As with functions, a music sequence left at a count of 2 or less and not
+                    // closed by its sound card is discarded.
+                    if (cardType != Constants.CARD_SOUND && XMLDocument.MusicDataCount <= 2)
                     {
                         XMLDocument.MusicData = new ushort[200][];
                         XMLDocument.MusicDataCount = 0;
