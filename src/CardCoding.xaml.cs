@@ -599,7 +599,7 @@ public partial class CardCoding
                 // before the removal. The cards left are one fewer than before: two fewer than
                 // the items while the add card is still last.
                 var cardsLeft = ListBox_CardCodingCodingData.Items.Count -
-                    (card1Path == Path.GetFileName(Constants.CardCodingAddCard) && select0 < count1 ? 2 : 1);
+                    (card1Path == Path.GetFileName(Constants.CardCodingAddCard) ? 2 : 1);
                 if (!FunctionCodingAlive && FunctionCodingIndex == -1 && MusicCodingAlive == -1)
                 {
                     Array.Copy(newCodingData, select0 + 1, XMLDocument.CodingData, select0,
