@@ -35,19 +35,26 @@ namespace GarriNor
 
         /// <summary>
         /// The notifications are turned off before the device is disposed, because writing the
-        /// descriptor needs the device still connected.
+        /// descriptor needs the device still connected. A device that has gone away throws on
+        /// that write; it is disposed all the same.
         /// </summary>
-        public static async void Dispose()
+        public static async Task Dispose()
         {
             if (SubscribedForNotifications)//If we were suscribed for Notifications 
             {
-                GattCommunicationStatus _status = await ReadCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
-
-                if (_status == GattCommunicationStatus.Success)
+                try
                 {
-                    // The flag stays set if turning notifications off fails, so a later call
-                    // retries it.
-                    SubscribedForNotifications = false;
+                    GattCommunicationStatus _status = await ReadCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
+
+                    if (_status == GattCommunicationStatus.Success)
+                    {
+                        // The flag stays set if turning notifications off fails, so a later call
+                        // retries it.
+                        SubscribedForNotifications = false;
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }
 

@@ -35,6 +35,11 @@ namespace GarriNor
         /// anything to unsubscribe and pause.
         /// </summary>
         private bool RegisteredOnReadCharacteristicValueChanged;
+        /// <summary>
+        /// True from an accepted speed call until the next accepted stop call, so the first stop
+        /// after driving is never throttled away.
+        /// </summary>
+        private bool JogDriving;
 
         public Controller()
         {
@@ -103,11 +108,11 @@ namespace GarriNor
         /// </summary>
         private async void CalculateJogSetContinuousStepRate(double x, double y, double r, double theta, bool start)
         {
-            // Every call is throttled, stops included. A dropped stop is repeated on the next
-            // mouse move over the grid, because a released button calls here again with start
-            // false.
-            if (StopWatch.ElapsedMilliseconds < 100) return;
+            // Speed calls and repeated stops are throttled. The first stop after driving always
+            // goes out, so the robot stops even when the pointer rests right after the release.
+            if (StopWatch.ElapsedMilliseconds < 100 && (start || !JogDriving)) return;
 
+            JogDriving = start;
             StopWatch.Reset();
             StopWatch.Start();
 
@@ -295,8 +300,9 @@ namespace GarriNor
                 mouseTransform.X = 0;
                 mouseTransform.Y = 0;
 
-                // This runs on every move with the button up, so a stop frame goes out at most
-                // every 100 ms while the pointer moves over the grid.
+                // This runs on every move with the button up. The first stop frame after driving
+                // goes out at once, then at most one every 100 ms while the pointer moves over the
+                // grid.
                 CalculateJogSetContinuousStepRate(0, 0, 0, 0, false);
             }
         }
@@ -490,6 +496,11 @@ namespace GarriNor
                         // 194 and 195.
                         if (index == 193 || index == 194 || index == 195)
                         {
+                            // Set before the write is awaited, so a second click meanwhile is
+                            // ignored. From here the motion buttons are ignored until a reply
+                            // resets it.
+                            GattReadCharacteristicStart = true;
+
                             if (index == 193)   // 하트비트
                             {
                                 Image_ControllerHearbeat.Opacity = 1.0;
@@ -568,10 +579,6 @@ namespace GarriNor
                                     ratio   // pixelRatio
                             });
                             }
-
-                            // Set after the write has been awaited. From here the motion buttons
-                            // are ignored until a reply resets it.
-                            GattReadCharacteristicStart = true;
                         }
                         else if (index == 0)
                         {

@@ -14,9 +14,9 @@ namespace GarriNor
             if (IsSigDefinedUuid(service.Uuid))
             {
                 // Enum.TryParse also accepts the decimal text of a number that is not a defined
-                // member, so an unlisted short ID comes back as its number, such as "6159", rather
-                // than the custom text.
-                if (Enum.TryParse(Utilities.ConvertUuidToShortId(service.Uuid).ToString(), out GattNativeServiceUuid converted))
+                // member, so the member must be defined too; an unlisted short ID falls through
+                // to the custom text.
+                if (Enum.TryParse(Utilities.ConvertUuidToShortId(service.Uuid).ToString(), out GattNativeServiceUuid converted) && Enum.IsDefined(converted))
                 {
                     return converted.ToString();
                 }
@@ -28,7 +28,7 @@ namespace GarriNor
         {
             if (IsSigDefinedUuid(characteristic.Uuid))
             {
-                if (Enum.TryParse(Utilities.ConvertUuidToShortId(characteristic.Uuid).ToString(), out GattNativeCharacteristicUuid converted))
+                if (Enum.TryParse(Utilities.ConvertUuidToShortId(characteristic.Uuid).ToString(), out GattNativeCharacteristicUuid converted) && Enum.IsDefined(converted))
                 {
                     return converted.ToString();
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -28,13 +29,14 @@ namespace GarriNor {
 
         private async void MainWindow_Closing(object sender, CancelEventArgs e) {
             // The window stays open while the reboot command is awaited with the device still
-            // held, and the device is disposed only after that. Environment.Exit then ends the
-            // process, so this and any other open window close with it.
+            // held, and the device is disposed only after that, notifications off first; both are
+            // awaited. Environment.Exit then ends the process, so this and any other open window
+            // close with it.
             e.Cancel = true;
             await Commands.SetReboot();
 
             DispatcherThreadMainEvent.Stop();
-            this.ClearBluetoothLEDeviceAsync();
+            await this.ClearBluetoothLEDeviceAsync();
             Environment.Exit(Environment.ExitCode);
         }
 
@@ -65,8 +67,8 @@ namespace GarriNor {
             }
         }
 
-        private void ClearBluetoothLEDeviceAsync() {
-            BluetoothLEClass.Dispose();
+        private async Task ClearBluetoothLEDeviceAsync() {
+            await BluetoothLEClass.Dispose();
         }
 
         /// <summary>

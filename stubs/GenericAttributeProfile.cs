@@ -77,6 +77,8 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         public GattClientCharacteristicConfigurationDescriptorValue Configuration { get; private set; }
         /// <summary>The value a read answers with.</summary>
         public byte[] Value { get; set; } = new byte[0];
+        /// <summary>The robot has gone away: the notification-descriptor write throws, as WinRT's does.</summary>
+        public bool Disconnected { get; set; }
 
         public event TypedEventHandler<GattCharacteristic, GattValueChangedEventArgs> ValueChanged;
 
@@ -101,6 +103,8 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public Task<GattCommunicationStatus> WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue value)
         {
+            if (Disconnected)
+                return Task.FromException<GattCommunicationStatus>(new ObjectDisposedException(nameof(GattCharacteristic)));
             if (Status == GattCommunicationStatus.Success)
                 Configuration = value;
             return Task.FromResult(Status);

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
+using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Xunit;
 
@@ -35,6 +36,25 @@ namespace GarriNor.Tests
             Assert.True(await BluetoothLEClass.ValueChangedSubscribeToRead());
             Assert.Equal(GattClientCharacteristicConfigurationDescriptorValue.None, Notifier.Configuration);
             Assert.False(BluetoothLEClass.SubscribedForNotifications);
+        }
+
+        [Fact]
+        public async Task Closing_TurnsNotificationsOffAndReleasesTheDevice_EvenOneThatIsGone()
+        {
+            Assert.True(await BluetoothLEClass.ValueChangedSubscribeToRead());
+            BluetoothLEClass.BluetoothLEDeviceAlive = new BluetoothLEDevice();
+
+            await BluetoothLEClass.Dispose();
+            Assert.Equal(GattClientCharacteristicConfigurationDescriptorValue.None, Notifier.Configuration);
+            Assert.False(BluetoothLEClass.SubscribedForNotifications);
+            Assert.Null(BluetoothLEClass.BluetoothLEDeviceAlive);
+
+            BluetoothLEClass.SubscribedForNotifications = true;
+            BluetoothLEClass.BluetoothLEDeviceAlive = new BluetoothLEDevice();
+            Notifier.Disconnected = true;
+
+            await BluetoothLEClass.Dispose();
+            Assert.Null(BluetoothLEClass.BluetoothLEDeviceAlive);
         }
 
         [Fact]
