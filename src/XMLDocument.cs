@@ -952,8 +952,8 @@ namespace GarriNor
             string header3 = "\t\tCard = [";
             for (int i = 0; i < CodingDataCount; i++)
             {   // For each block of coding for all cards
-                // Every row below the count must be non-null here. A null row throws outside the
-                // try block below, and no file is written.
+                // Every row below the count must be non-null here. A null row throws before the
+                // file is opened, and no file is written.
                 ushort cardCode = CodingData[i][0];
                 // The name is looked up before the rest substitution. A rest row's trailing
                 // comment therefore shows 4051 next to the rest card's own name.
@@ -1001,19 +1001,15 @@ namespace GarriNor
                     "\tasyncio.new_event_loop().run_until_complete(" + ActivityName + "().run(robot))\n\n" +
                     "if __name__ == '__main__':\n" +
                     "\tsys.exit(main())";
-            // Any write failure is caught and ignored, so the caller cannot tell whether the file
-            // was written. StreamWriter overwrites an existing file.
-            try
-            {
-                string delimiter = "\t";
-                using StreamWriter writer = new StreamWriter(fileName);
-                writer.WriteLine(String.Join(delimiter, header1));
-                writer.WriteLine(String.Join(delimiter, header2));
-                writer.WriteLine(String.Join(delimiter, header3));
-                writer.WriteLine(String.Join(delimiter, header4));
-                writer.Close();
-            }
-            catch (Exception) { }
+            // A write failure reaches the caller, as it does for the XML files. StreamWriter
+            // overwrites an existing file.
+            string delimiter = "\t";
+            using StreamWriter writer = new StreamWriter(fileName);
+            writer.WriteLine(String.Join(delimiter, header1));
+            writer.WriteLine(String.Join(delimiter, header2));
+            writer.WriteLine(String.Join(delimiter, header3));
+            writer.WriteLine(String.Join(delimiter, header4));
+            writer.Close();
         }
 
         /// <summary>
@@ -1100,17 +1096,13 @@ namespace GarriNor
                     "\tasyncio.new_event_loop().run_until_complete(" + ActivityName + "().run(robot))\n\n" +
                     "if __name__ == '__main__':\n" +
                     "\tsys.exit(main())";
-            try
-            {
-                string delimiter = "\t";
-                using StreamWriter writer = new StreamWriter(fileName);
-                writer.WriteLine(String.Join(delimiter, header1));
-                writer.WriteLine(String.Join(delimiter, header2));
-                writer.WriteLine(String.Join(delimiter, header3));
-                writer.WriteLine(String.Join(delimiter, header4));
-                writer.Close();
-            }
-            catch (Exception) { }
+            string delimiter = "\t";
+            using StreamWriter writer = new StreamWriter(fileName);
+            writer.WriteLine(String.Join(delimiter, header1));
+            writer.WriteLine(String.Join(delimiter, header2));
+            writer.WriteLine(String.Join(delimiter, header3));
+            writer.WriteLine(String.Join(delimiter, header4));
+            writer.Close();
         }
 
         /// <summary>
@@ -1196,17 +1188,13 @@ namespace GarriNor
                     "\tasyncio.new_event_loop().run_until_complete(" + ActivityName + "().run(robot))\n\n" +
                     "if __name__ == '__main__':\n" +
                     "\tsys.exit(main())";
-            try
-            {
-                string delimiter = "\t";
-                using StreamWriter writer = new StreamWriter(fileName);
-                writer.WriteLine(String.Join(delimiter, header1));
-                writer.WriteLine(String.Join(delimiter, header2));
-                writer.WriteLine(String.Join(delimiter, header3));
-                writer.WriteLine(String.Join(delimiter, header4));
-                writer.Close();
-            }
-            catch (Exception) { }
+            string delimiter = "\t";
+            using StreamWriter writer = new StreamWriter(fileName);
+            writer.WriteLine(String.Join(delimiter, header1));
+            writer.WriteLine(String.Join(delimiter, header2));
+            writer.WriteLine(String.Join(delimiter, header3));
+            writer.WriteLine(String.Join(delimiter, header4));
+            writer.Close();
         }
 
         /// <summary>
@@ -1293,17 +1281,13 @@ namespace GarriNor
                     "\tasyncio.new_event_loop().run_until_complete(" + ActivityName + "().run(robot))\n\n" +
                     "if __name__ == '__main__':\n" +
                     "\tsys.exit(main())";
-            try
-            {
-                string delimiter = "\t";
-                using StreamWriter writer = new StreamWriter(fileName);
-                writer.WriteLine(String.Join(delimiter, header1));
-                writer.WriteLine(String.Join(delimiter, header2));
-                writer.WriteLine(String.Join(delimiter, header3));
-                writer.WriteLine(String.Join(delimiter, header4));
-                writer.Close();
-            }
-            catch (Exception) { }
+            string delimiter = "\t";
+            using StreamWriter writer = new StreamWriter(fileName);
+            writer.WriteLine(String.Join(delimiter, header1));
+            writer.WriteLine(String.Join(delimiter, header2));
+            writer.WriteLine(String.Join(delimiter, header3));
+            writer.WriteLine(String.Join(delimiter, header4));
+            writer.Close();
         }
         #endregion
     }

@@ -125,5 +125,20 @@ namespace GarriNor.Tests
             Assert.Contains("[0x0F, 0xD3, 0x00, 0x00, 0x00, 0x78],", script);
             Assert.Contains("[0x0F, 0xA2, 0x00, 0x00, 0x00, 0x00]\t#", script);
         }
+
+        [Fact]
+        public void PythonExports_ReportAFileThatCannotBeWritten()
+        {
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "program.py");
+            XMLDocument.CodingData = Rows(Constants.CARD_START, Constants.CARD_STOP); XMLDocument.CodingDataCount = 2;
+            XMLDocument.MusicData = Rows(0x1040); XMLDocument.MusicDataCount = 1;
+            XMLDocument.DrawingData = Rows(Constants.CARD_START, Constants.CARD_STOP); XMLDocument.DrawingDataCount = 2;
+            XMLDocument.ButtonCodingData = Rows(4005); XMLDocument.ButtonCodingDataCount = 1;
+
+            Assert.Throws<DirectoryNotFoundException>(() => XMLDocument.SaveCardCodingToPythonFile("CardCoding", missing));
+            Assert.Throws<DirectoryNotFoundException>(() => XMLDocument.SaveMusicCodingToPythonFile("MusicCoding", missing));
+            Assert.Throws<DirectoryNotFoundException>(() => XMLDocument.SaveDrawingToPythonFile("Drawing", missing));
+            Assert.Throws<DirectoryNotFoundException>(() => XMLDocument.SaveButtonCodingToPythonFile("ButtonCoding", missing));
+        }
     }
 }
