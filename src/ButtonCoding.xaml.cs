@@ -191,7 +191,10 @@ namespace GarriNor
             // The last item is always the AddCard, so its index is the number of cards. 0 means
             // the list holds only the AddCard.
             int ListBoxButtonCodingDataCount = this.ListBox_ButtonCodingCodingData.Items.Count - 1;
-            if (ListBoxButtonCodingDataCount < 0 || OidCode == 0)
+            // Appending stops once the list, AddCard included, fills the 200 data rows, so every
+            // list index is a row.
+            if (ListBoxButtonCodingDataCount < 0 || OidCode == 0 ||
+                this.ButtonCodingDataInsertAtIndex == -1 && this.ListBox_ButtonCodingCodingData.Items.Count >= XMLDocument.ButtonCodingData.Length)
             {
                 return;
             }
@@ -368,8 +371,9 @@ namespace GarriNor
             if (this.ButtonCodingDataInsertAtIndex == -1)
             {
                 // Only a real card may be the anchor, never the AddCard. A second Insert press
-                // while inserting does nothing.
-                if (selectedIndex >= 0 && selectedIndex < this.ListBox_ButtonCodingCodingData.Items.Count - 1)
+                // while inserting does nothing, and so does a press on a full list.
+                if (selectedIndex >= 0 && selectedIndex < this.ListBox_ButtonCodingCodingData.Items.Count - 1 &&
+                    this.ListBox_ButtonCodingCodingData.Items.Count < XMLDocument.ButtonCodingData.Length)
                 {
                     // Delete AddCard
                     this.ListBox_ButtonCodingCodingData.Items.RemoveAt(this.ListBox_ButtonCodingCodingData.Items.Count - 1);
@@ -408,8 +412,9 @@ namespace GarriNor
 
                     XMLDocument.SaveButtonCodingXmlDocument("Button Coding", codingData, this.CodingStartTime);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, SaveFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -441,16 +446,20 @@ namespace GarriNor
                         this.ListBox_ButtonCodingCodingData.SelectedIndex = -1;
                         if (XMLDocument.ButtonCodingDataCount > 0)
                         {
+                            int cards = 0;
                             for (int n = 0; n < XMLDocument.ButtonCodingDataCount; n++)
                             {
                                 // Cards are rebuilt from the OID code in the first value of each
-                                // entry.
+                                // entry. An entry with no card image is dropped from the data
+                                // too, so list and data indexes stay the same.
                                 string? tempPath = Commands.GetCardFilePath(XMLDocument.ButtonCodingData[n][0]);
                                 if (tempPath != null)
                                 {
                                     this.ListBox_ButtonCodingCodingData.Items.Add(new DataCollectionModel() { Path = new Uri(tempPath) });
+                                    XMLDocument.ButtonCodingData[cards++] = XMLDocument.ButtonCodingData[n];
                                 }
                             }
+                            XMLDocument.ButtonCodingDataCount = cards;
                             // Add AddCard
                             this.ListBox_ButtonCodingCodingData.Items.Add(new DataCollectionModel() { Path = new Uri(Constants.ButtonCodingAddCard) });
 
@@ -468,8 +477,9 @@ namespace GarriNor
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, openFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -501,8 +511,9 @@ namespace GarriNor
                         this.Image_ButtonCodingPython.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.ButtonCodingPythonColor));
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, saveFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
