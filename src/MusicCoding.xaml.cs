@@ -198,8 +198,10 @@ namespace GarriNor
             int indexCodingData = ListBox_MusicCodingCodingData.Items.Count - 1;
             int indexCardList = ListBox_MusicCodingCardList.SelectedIndex;
 
-            // ListBox_MusicCoding has an empty ListBoxItem at the end.
-            if (ListBox_MusicCodingCardList.SelectedIndex == -1 || MusicCodingMusicNoteSelectedIndex != -1 || indexCodingData < 0 || indexCardList < 0)
+            // ListBox_MusicCoding has an empty ListBoxItem at the end. Appending stops once the
+            // list, placeholder included, fills the 200 rows, so every list index is a row.
+            if (ListBox_MusicCodingCardList.SelectedIndex == -1 || MusicCodingMusicNoteSelectedIndex != -1 || indexCodingData < 0 || indexCardList < 0 ||
+                MusicCodingDataInsertAtIndex == -1 && ListBox_MusicCodingCodingData.Items.Count >= XMLDocument.MusicData.Length)
             {
                 ListBox_MusicCodingCardList.SelectedIndex = -1;
                 return;
@@ -426,14 +428,15 @@ namespace GarriNor
 
         /// <summary>
         /// Moves the placeholder from the end to just after the selected card, and the next card
-        /// picked fills it. Only a real card can be chosen, not the placeholder, and only one
-        /// insert may be pending. With a, b, c, + and b selected, the list becomes a, b, +, c and
+        /// picked fills it. Only a real card can be chosen, not the placeholder, only one insert
+        /// may be pending, and none once the list fills the 200 rows. With a, b, c, + and b selected, the list becomes a, b, +, c and
         /// the insert index is 2.
         /// </summary>
         private void Image_MusicCodingInsertCard_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             int value = (MusicCodingMusicNoteSelectedIndex != -1) ? MusicCodingMusicNoteSelectedIndex : ListBox_MusicCodingCodingData.SelectedIndex;
-            if (MusicCodingDataInsertAtIndex == -1 && value >= 0 && value < ListBox_MusicCodingCodingData.Items.Count - 1)
+            if (MusicCodingDataInsertAtIndex == -1 && value >= 0 && value < ListBox_MusicCodingCodingData.Items.Count - 1 &&
+                ListBox_MusicCodingCodingData.Items.Count < XMLDocument.MusicData.Length)
             {
                 ListBox_MusicCodingCodingData.Items.RemoveAt(ListBox_MusicCodingCodingData.Items.Count - 1);
                 ListBox_MusicCodingCodingData.Items.Insert(value + 1, new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
@@ -648,8 +651,9 @@ namespace GarriNor
                     string[] fileNames = new string[2] { fileDialog.FileName, ReadFileName };
                     XMLDocument.SaveMusicCodingXmlDocument("Music Coding", fileNames, CodingStartTime);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, fileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -685,16 +689,19 @@ namespace GarriNor
 
                         if (XMLDocument.MusicDataCount > 0)
                         {
+                            int rows = 0;
                             for (int i = 0; i < XMLDocument.MusicDataCount; i++)
                             {
-                                // Rows whose card code has no file path get no list item, so the
-                                // list can hold fewer cards than MusicDataCount.
+                                // Rows whose card code has no file path get no list item and are
+                                // dropped from the tune too, so list positions stay tune rows.
                                 string path = Commands.GetCardFilePath(XMLDocument.MusicData[i][0]);
                                 if (path != null)
                                 {
                                     ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(path) });
+                                    XMLDocument.MusicData[rows++] = XMLDocument.MusicData[i];
                                 }
                             }
+                            XMLDocument.MusicDataCount = rows;
 
                             // An opened tune is ready to play once a serial number is known.
                             if (Connections.SerialNumber != null)
@@ -709,8 +716,9 @@ namespace GarriNor
                         CodingStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, openFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -748,8 +756,9 @@ namespace GarriNor
                         Image_MusicCodingPython.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.MusicCodingPythonColor));
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, fileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
