@@ -429,8 +429,8 @@ namespace GarriNor
         /// <summary>
         /// Moves the placeholder from the end to just after the selected card, and the next card
         /// picked fills it. Only a real card can be chosen, not the placeholder, only one insert
-        /// may be pending, and none once the list fills the 200 rows. With a, b, c, + and b selected, the list becomes a, b, +, c and
-        /// the insert index is 2.
+        /// may be pending, and none once the list fills the 200 rows. With a, b, c, + and b
+        /// selected, the list becomes a, b, +, c and the insert index is 2.
         /// </summary>
         private void Image_MusicCodingInsertCard_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
