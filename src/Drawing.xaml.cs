@@ -205,7 +205,10 @@ namespace GarriNor
             int ItemIndex = ListBox_DrawingData.Items.Count - 1;
             int ItemSelectedIndex = ListBox_DrawingCardList.SelectedIndex;
 
-            if (ListBox_DrawingCardList.SelectedIndex < 0 || ItemIndex < 0 || ItemSelectedIndex < 0)
+            // Appending stops once the sequence fills the 200 data rows, so every list index is a
+            // row.
+            if (ListBox_DrawingCardList.SelectedIndex < 0 || ItemIndex < 0 || ItemSelectedIndex < 0 ||
+                DrawingDataInsertAtIndex == -1 && ListBox_DrawingData.Items.Count >= XMLDocument.DrawingData.Length)
             {
                 ListBox_DrawingCardList.SelectedIndex = -1;
                 return;
@@ -397,14 +400,16 @@ namespace GarriNor
             TextBoxTooltipDelegate(null);
         }
         /// <summary>
-        /// Needs a selection before the last item. The last item is removed and the placeholder
-        /// moves to just after the selection; the next picked card fills it.
+        /// Needs a selection before the last item, and a list short of the 200 data rows. The last
+        /// item is removed and the placeholder moves to just after the selection; the next picked
+        /// card fills it.
         /// </summary>
         private void Image_DrawingInsertCard_MouseDown(object sender, MouseButtonEventArgs e)
         {
             int ItemIndex = ListBox_DrawingData.Items.Count - 1;
             int ItemSelectedIndex = ListBox_DrawingData.SelectedIndex;
-            if (DrawingDataInsertAtIndex == -1 && ItemSelectedIndex >= 0 && ItemSelectedIndex < ItemIndex)
+            if (DrawingDataInsertAtIndex == -1 && ItemSelectedIndex >= 0 && ItemSelectedIndex < ItemIndex &&
+                ListBox_DrawingData.Items.Count < XMLDocument.DrawingData.Length)
             {
                 ushort Code = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)ListBox_DrawingData.Items[ItemIndex]);
 
@@ -442,7 +447,7 @@ namespace GarriNor
                     XMLDocument.SaveDrawingXmlDocument("Drawing", CodingFilePath, CodingStartTime);
                     return;
                 }
-                catch (Exception) { return; }
+                catch (Exception ex) { MessageBox.Show(ex.Message, saveFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error); }
             }
         }
         private void Image_DrawingOpen_MouseDown(object sender, MouseButtonEventArgs e)
@@ -469,12 +474,17 @@ namespace GarriNor
                             ListBox_DrawingData.Items.Clear();
                             ListBox_DrawingData.SelectedIndex = -1;
 
+                            int rows = 0;
                             for (int i = 0; i < XMLDocument.DrawingDataCount; i++)
                             {
                                 string? path = Commands.GetCardFilePath(XMLDocument.DrawingData[i][0]);
-                                // Codes without a card file add no list item.
-                                if (path != null) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(path) });
+                                // Codes without a card file add no list item and leave the data
+                                // too, so list and data indexes stay the same.
+                                if (path == null) continue;
+                                ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(path) });
+                                XMLDocument.DrawingData[rows++] = XMLDocument.DrawingData[i];
                             }
+                            XMLDocument.DrawingDataCount = rows;
 
                             // The placeholder and a grey Play follow unless the sequence ends with the
                             // end card, which makes Play ready once a serial number is known.
@@ -493,7 +503,7 @@ namespace GarriNor
                         CodingStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     }
                 }
-                catch (Exception) { return; }
+                catch (Exception ex) { MessageBox.Show(ex.Message, openFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error); }
             }
         }
 
@@ -516,7 +526,7 @@ namespace GarriNor
                     // export.
                     if(Dispatcher.CheckAccess()) Image_DrawingPython.Source = new BitmapImage(new Uri(Constants.DrawingPythonColor));
                 }
-                catch (Exception) { return; }
+                catch (Exception ex) { MessageBox.Show(ex.Message, saveFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error); }
             }
         }
 
