@@ -522,13 +522,13 @@ public partial class CardCoding
         {
             XMLDocument.MusicData = new ushort[200][];
             XMLDocument.MusicData[0] = [headCard, 0, 0, 0, 0];
-            XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count;
+            XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count - 1;
         }
         else
         {
             XMLDocument.FunctionData[FunctionCodingIndex] = new ushort[200][];
             XMLDocument.FunctionData[FunctionCodingIndex][0] = [headCard, 0, 0, 0, 0];
-            XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count;
+            XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count - 1;
         }
 
         // With the panel open, this call closes it.
@@ -795,10 +795,10 @@ public partial class CardCoding
                         ListBox_CardCodingCodingData.Items[
                             ListBox_CardCodingCodingData.Items.Count - 1])).Item1;
                     
-                    // A count of 2 is what entering an empty function sets (its start card plus
-                    // the placeholder), and deleting the closing card of an empty function leaves
-                    // 1. Such a function is dropped when its last item is not a function card.
-                    if (cardType != Constants.CARD_FUNCTION && XMLDocument.FunctionDataCount[FunctionCodingIndex] <= 2)
+                    // A count of 1 is a function holding only its start card, as entering an empty
+                    // function or deleting the closing card of an empty one leaves it. Such a
+                    // function is dropped when its last item is not a function card.
+                    if (cardType != Constants.CARD_FUNCTION && XMLDocument.FunctionDataCount[FunctionCodingIndex] <= 1)
                     {
                         XMLDocument.FunctionData[FunctionCodingIndex] = new ushort[200][];
                         XMLDocument.FunctionDataCount[FunctionCodingIndex] = 0;
@@ -871,9 +871,9 @@ public partial class CardCoding
                         (XMLDocument.DataCollectionModel)
                         ListBox_CardCodingCodingData.Items[
                             ListBox_CardCodingCodingData.Items.Count - 1])).Item1;
-                    // As with functions, a music sequence left at a count of 2 or less and not
-                    // closed by its sound card is discarded.
-                    if (cardType != Constants.CARD_SOUND && XMLDocument.MusicDataCount <= 2)
+                    // As with functions, a music sequence left at a count of 1, its sound card
+                    // alone, and not closed by its sound card is discarded.
+                    if (cardType != Constants.CARD_SOUND && XMLDocument.MusicDataCount <= 1)
                     {
                         XMLDocument.MusicData = new ushort[200][];
                         XMLDocument.MusicDataCount = 0;
@@ -938,10 +938,10 @@ public partial class CardCoding
                 ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel
                 { Path = new Uri(Constants.CardCodingAddCard) });
 
-                // The first row holds the clicked card's oid. The count of 2 includes the
-                // placeholder, which the exit branch checks for.
+                // The first row holds the clicked card's oid. The count of 1 leaves out the
+                // placeholder, as in the main program; the exit branch checks for it.
                 XMLDocument.FunctionData[FunctionCodingIndex][0] = [oid, 0, 0, 0, 0];
-                XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count;
+                XMLDocument.FunctionDataCount[FunctionCodingIndex] = ListBox_CardCodingCodingData.Items.Count - 1;
             }
             else
             {
@@ -973,7 +973,7 @@ public partial class CardCoding
                 { Path = new Uri(Constants.CardCodingAddCard) });
 
                 XMLDocument.MusicData[0] = [oid, 0, 0, 0, 0];
-                XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count;
+                XMLDocument.MusicDataCount = ListBox_CardCodingCodingData.Items.Count - 1;
             }
             else
             {
