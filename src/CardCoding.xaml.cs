@@ -264,10 +264,12 @@ public partial class CardCoding
 
         var count1 = ListBox_CardCodingCodingData.Items.Count - 1;
         var select0 = ListBox_CardCodingCardList.SelectedIndex;
-        // Palette picks are ignored while the note-length panel is open.
+        // Palette picks are ignored while the note-length panel is open, and appending stops once
+        // the list fills the 200 rows every sequence has, so every list index is a row.
         if (ListBox_CardCodingCardList.SelectedIndex < 0 ||
             CardCodingMusicNoteSelectedIndex != -1 ||
-            count1 < 0 || select0 < 0)
+            count1 < 0 || select0 < 0 ||
+            CardCodingDataInsertAtIndex == -1 && ListBox_CardCodingCodingData.Items.Count >= XMLDocument.CodingData.Length)
         {
             ListBox_CardCodingCardList.SelectedIndex = -1;
             return;
@@ -639,7 +641,8 @@ public partial class CardCoding
         // While the note-length panel is open, the list selection has already been cleared. The
         // card being edited is therefore the target.
         var select0 = CardCodingMusicNoteSelectedIndex != -1 ? CardCodingMusicNoteSelectedIndex : ListBox_CardCodingCodingData.SelectedIndex;
-        if (CardCodingDataInsertAtIndex == -1 && select0 >= 0 && select0 < count1)
+        if (CardCodingDataInsertAtIndex == -1 && select0 >= 0 && select0 < count1 &&
+            ListBox_CardCodingCodingData.Items.Count < XMLDocument.CodingData.Length)
         {
             var oid = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)
                 ListBox_CardCodingCodingData.Items[count1]);
@@ -1277,7 +1280,7 @@ public partial class CardCoding
 
     /// <summary>
     /// Refused while a sub-sequence or the note panel is being edited, or when the program has
-    /// fewer than two rows. Failures are swallowed and nothing is shown.
+    /// fewer than two rows. A failure is shown in a message box.
     /// </summary>
     private void Image_CardCodingSave_MouseDown(object sender, MouseButtonEventArgs e)
     {
@@ -1298,9 +1301,9 @@ public partial class CardCoding
 
                 XMLDocument.SaveCardCodingXmlDocument("Card Coding", FileNames, CodingStartTime);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return;
+                MessageBox.Show(ex.Message, dialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
     }
 
@@ -1344,19 +1347,23 @@ public partial class CardCoding
                         list.SelectedIndex = -1;
                     }
 
-                    static void processData(ListBox listBox, ushort[][] data, int dataCount)
+                    static int processData(ListBox listBox, ushort[][] data, int dataCount)
                     {
+                        var rows = 0;
                         for (var i = 0; i < dataCount; i++)
                         {
-                            // Rows with no known card image are skipped in the list but stay in
-                            // the data.
+                            // Rows with no known card image are skipped in the list and dropped
+                            // from the data, so list and data indexes stay the same. The rows
+                            // kept are counted.
                             var path = Commands.GetCardFilePath(data[i][0]);
                             if (path != null)
                             {
                                 var item = new XMLDocument.DataCollectionModel { Path = new Uri(path) };
                                 listBox.Items.Add(item);
+                                data[rows++] = data[i];
                             }
                         }
+                        return rows;
                     }
 
                     async Task processFunctionCodesAsync(
@@ -1395,7 +1402,7 @@ public partial class CardCoding
                     {
                         clearAndReinitializeUI(ListBox_CardCodingCodingData);
                         
-                        processData(ListBox_CardCodingCodingData, XMLDocument.CodingData, XMLDocument.CodingDataCount);
+                        XMLDocument.CodingDataCount = processData(ListBox_CardCodingCodingData, XMLDocument.CodingData, XMLDocument.CodingDataCount);
                         
                         // Sent in order: function 0, function 1, then music.
                         for (var i = 0; i < 2; i++)
@@ -1430,9 +1437,9 @@ public partial class CardCoding
                     updateFileDetails(openFileDialog.FileName);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return;
+                MessageBox.Show(ex.Message, openFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }
@@ -1458,9 +1465,9 @@ public partial class CardCoding
                     Image_CardCodingPython.Source =
                         new BitmapImage(new Uri(Constants.CardCodingPythonColor));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return;
+                MessageBox.Show(ex.Message, dialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
     }
 
