@@ -79,7 +79,7 @@ public partial class CardCoding
     private bool IsModeClosingCard(ushort oid)
     {
         if (MusicCodingAlive != -1) return oid == Constants.CARD_MUSICSTOP;
-        if (FunctionCodingIndex != -1) return oid == Constants.CARD_FUNCTIONSTOP || oid == Constants.CARD_FUNCTIONRETURN;
+        if (FunctionCodingIndex != -1) return oid == Constants.CARD_FUNCTION1 || oid == Constants.CARD_FUNCTION2;
         return oid == Constants.CARD_STOP;
     }
 
@@ -283,8 +283,8 @@ public partial class CardCoding
         if (oid0 == Constants.CARD_START || // 不能加入起始卡
             FunctionCodingIndex == -1 && MusicCodingAlive == -1 && oid0 == Constants.CARD_STOP && oidx == Constants.CARD_STOP || // 不能重複加入停止卡
             MusicCodingAlive != -1 && oid0 == Constants.CARD_MUSICSTOP && oidx == Constants.CARD_MUSICSTOP || // 不能重複加入停止音符卡
-            FunctionCodingIndex != -1 && (oid0 == Constants.CARD_FUNCTIONSTOP && oidx == Constants.CARD_FUNCTIONSTOP ||
-                                          oid0 == Constants.CARD_FUNCTIONRETURN && oidx == Constants.CARD_FUNCTIONRETURN))
+            FunctionCodingIndex != -1 && (oid0 == Constants.CARD_FUNCTION1 && oidx == Constants.CARD_FUNCTION1 ||
+                                          oid0 == Constants.CARD_FUNCTION2 && oidx == Constants.CARD_FUNCTION2))
         {
             ListBox_CardCodingCardList.SelectedIndex = -1;
             return;
@@ -296,12 +296,12 @@ public partial class CardCoding
             if (count1 == 1) CodingStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // Terminator cards replace the trailing add card, so nothing more can be appended
             // after them. These are a stop card in the main program, a music stop in music mode,
-            // and a function stop or return in function mode. With no placeholder left, the count
+            // and a function card in function mode. With no placeholder left, the count
             // equals the number of list items.
             if (FunctionCodingIndex == -1 && MusicCodingAlive == -1 && oid0 == Constants.CARD_STOP ||
                 MusicCodingAlive != -1 && oid0 == Constants.CARD_MUSICSTOP && oidx != Constants.CARD_MUSICSTOP ||
-                FunctionCodingIndex != -1 && (oid0 == Constants.CARD_FUNCTIONSTOP && oidx != Constants.CARD_FUNCTIONSTOP ||
-                                              oid0 == Constants.CARD_FUNCTIONRETURN && oidx != Constants.CARD_FUNCTIONRETURN))
+                FunctionCodingIndex != -1 && (oid0 == Constants.CARD_FUNCTION1 && oidx != Constants.CARD_FUNCTION1 ||
+                                              oid0 == Constants.CARD_FUNCTION2 && oidx != Constants.CARD_FUNCTION2))
             {
                 ListBox_CardCodingCodingData.Items.RemoveAt(count1);
                 ListBox_CardCodingCodingData.Items.Add(ListBox_CardCodingCardList.Items[select0]);
@@ -451,8 +451,8 @@ public partial class CardCoding
 
                 switch (oidx)
                 {
-                    case Constants.CARD_FUNCTIONSTOP:
-                    case Constants.CARD_FUNCTIONRETURN:
+                    case Constants.CARD_FUNCTION1:
+                    case Constants.CARD_FUNCTION2:
                         break;
                     default:
                         ListBox_CardCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel
@@ -931,8 +931,8 @@ public partial class CardCoding
             cardType == Constants.CARD_FUNCTION)
         {
             ListBox_CardCodingCodingData.Items.Clear();
-            // Index 0 when the clicked card's oid is CARD_FUNCTIONSTOP, otherwise 1.
-            FunctionCodingIndex = oid == Constants.CARD_FUNCTIONSTOP ? 0 : 1;
+            // Index 0 when the clicked card's oid is CARD_FUNCTION1, otherwise 1.
+            FunctionCodingIndex = oid == Constants.CARD_FUNCTION1 ? 0 : 1;
 
             if (XMLDocument.FunctionDataCount[FunctionCodingIndex] == 0)
             {
@@ -1373,10 +1373,10 @@ public partial class CardCoding
                         {
                             var lastCode = functionData.data[index][functionData.dataCount[index] - 1][0];
 
-                            // A function is sent only when it ends with its own terminator (stop
-                            // for 0, return for 1) and a serial number is known.
+                            // A function is sent only when it ends with its own card (function 1
+                            // for 0, function 2 for 1) and a serial number is known.
                             if (isStartEndCardValid(lastCode, requiredCode: index == 0 ?
-                                    Constants.CARD_FUNCTIONSTOP : Constants.CARD_FUNCTIONRETURN) &&
+                                    Constants.CARD_FUNCTION1 : Constants.CARD_FUNCTION2) &&
                                     BluetoothLEClass.SerialNumber != null)
                             {
                                 await Commands.SetFunction((ushort)index);

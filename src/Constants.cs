@@ -139,8 +139,8 @@ namespace GarriNor
         public const ushort CARD_START = 4001;
         public const ushort CARD_STOP = 4002;
         public const ushort CARD_MUSICSTOP = 4060;
-        public const ushort CARD_FUNCTIONSTOP = 4055;
-        public const ushort CARD_FUNCTIONRETURN = 4064;
+        public const ushort CARD_FUNCTION1 = 4055;
+        public const ushort CARD_FUNCTION2 = 4064;
 
         /// <summary>
         /// This is the full card list used for the "all" category. Its order differs from OidCode,

@@ -440,10 +440,10 @@ namespace GarriNor
             else if (OidCode == 4027)  // code 180 (turn angle)
                 return (Constants.CARD_TURNANGLE, new ushort[4] { 0x3, 0xe8, 0x0, 0xB4 });
 
-            else if (OidCode == 4055 | OidCode == 4064)  // code function card
+            else if (OidCode == Constants.CARD_FUNCTION1 | OidCode == Constants.CARD_FUNCTION2)  // code function card
                 return (Constants.CARD_FUNCTION, new ushort[4] { 0x0, 0x0, 0x0, 0x0 });
 
-            else if (OidCode == 4060)   // code sound card
+            else if (OidCode == Constants.CARD_MUSICSTOP)   // code sound card
                 return (Constants.CARD_SOUND, new ushort[4] { 0x0, 0x0, 0x0, 0x0 });
 
             else if (OidCode >= 5110 & OidCode <= 5117)   // code music rest cards

@@ -37,8 +37,8 @@ namespace GarriNor.Tests
         }
 
         [Theory]
-        [InlineData(0, Constants.CARD_FUNCTIONSTOP, 0xF1)]
-        [InlineData(1, Constants.CARD_FUNCTIONRETURN, 0xF2)]
+        [InlineData(0, Constants.CARD_FUNCTION1, 0xF1)]
+        [InlineData(1, Constants.CARD_FUNCTION2, 0xF2)]
         public async Task FunctionPlay_SendsTheFunctionTaggedByIndex(ushort index, ushort functionCard, byte tag)
         {
             XMLDocument.FunctionData[index] = Rows(functionCard, 4005, functionCard);

@@ -20,8 +20,8 @@ namespace GarriNor.Tests
         [Fact]
         public void CardFile_OpensTheSavedProgramFunctionsAndMusic()
         {
-            ushort[][] coding = Rows(Constants.CARD_START, 4005, 4027, Constants.CARD_FUNCTIONSTOP, 0x1004, Constants.CARD_STOP);
-            ushort[][] function = Rows(Constants.CARD_FUNCTIONSTOP, 4017, Constants.CARD_FUNCTIONSTOP);
+            ushort[][] coding = Rows(Constants.CARD_START, 4005, 4027, Constants.CARD_FUNCTION1, 0x1004, Constants.CARD_STOP);
+            ushort[][] function = Rows(Constants.CARD_FUNCTION1, 4017, Constants.CARD_FUNCTION1);
             ushort[][] music = Rows(Constants.CARD_MUSICSTOP, 0x0FC0, Constants.CARD_MUSICSTOP);
             XMLDocument.CodingData = coding; XMLDocument.CodingDataCount = 6;
             XMLDocument.FunctionData[0] = function; XMLDocument.FunctionDataCount[0] = 3;
