@@ -107,7 +107,7 @@ namespace GarriNor
             ushort[] receivedBuffer = Commands.ReadBuffer(args);
 
             // A notification whose second value is 4002 returns the button to the ready state.
-            if (receivedBuffer[1] == 4002)
+            if (receivedBuffer[1] == Constants.CARD_STOP)
             {
                 // Create Play Button
                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);

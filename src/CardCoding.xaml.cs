@@ -193,7 +193,7 @@ public partial class CardCoding
     private void OnReadCharacteristicValueChanged(Windows.Devices.Bluetooth.GenericAttributeProfile.
         GattCharacteristic sender, Windows.Devices.Bluetooth.GenericAttributeProfile.GattValueChangedEventArgs args)
     {
-        if (Commands.ReadBuffer(args)[1] == 4002)
+        if (Commands.ReadBuffer(args)[1] == Constants.CARD_STOP)
             ButtonContentUpdateDelegate(
                 XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name",
                     "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);

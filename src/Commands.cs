@@ -100,11 +100,11 @@ namespace GarriNor
 
             for (int i = 0; i < XMLDocument.CodingDataCount; i++)
             {
-                // Only CodingData[0] is checked. When it is null, it becomes the default code
-                // 0xFA1 (0x01 | 0xFA0) with four zero parameters.
+                // Only CodingData[0] is checked. When it is null, it becomes the start card with
+                // four zero parameters.
                 if (XMLDocument.CodingData[0] == null)
                 {
-                    XMLDocument.CodingData[0] = new ushort[] { (ushort)(0x01 | 0xFA0), 0, 0, 0, 0 };
+                    XMLDocument.CodingData[0] = new ushort[] { Constants.CARD_START, 0, 0, 0, 0 };
                 }
 
                 // Each record holds the first value as a big-endian 16-bit code, then the low byte

@@ -114,7 +114,7 @@ namespace GarriNor
 
             // Runs on the Bluetooth callback thread. A 4002 in slot 1 returns the button to Play;
             // ButtonContentUpdateDelegate marshals that to the UI thread.
-            if (ushort_Buffer[1] == 4002)
+            if (ushort_Buffer[1] == Constants.CARD_STOP)
             {
                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
             }
@@ -219,7 +219,7 @@ namespace GarriNor
 
             // 4001 is the start card that already opens every sequence; a second end card after
             // one is also refused.
-            if (CodingDataNewItem == 4001 || (CodingDataNewItem == 4002 && CodingDataLastItem == 4002))
+            if (CodingDataNewItem == Constants.CARD_START || (CodingDataNewItem == Constants.CARD_STOP && CodingDataLastItem == Constants.CARD_STOP))
             {
                 ListBox_DrawingCardList.SelectedIndex = -1;
                 return;
@@ -236,7 +236,7 @@ namespace GarriNor
                 // The end card replaces the placeholder and no new placeholder follows. E.g.
                 // [start, A, add] becomes [start, A, end], with DrawingData[2] set to end and
                 // count 3.
-                if (CodingDataNewItem == 4002)
+                if (CodingDataNewItem == Constants.CARD_STOP)
                 {
                     ListBox_DrawingData.Items.RemoveAt(ItemIndex);
                     ListBox_DrawingData.Items.Add(ListBox_DrawingCardList.Items[ItemSelectedIndex]); //Add Coding Item
@@ -248,14 +248,14 @@ namespace GarriNor
                     // The sequence now has an end card, so Play becomes available.
                     ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
                 }
-                else if (CodingDataLastItem == 4002)
+                else if (CodingDataLastItem == Constants.CARD_STOP)
                 {
                     // A finished drawing keeps its end card last: the card goes before it.
                     ListBox_DrawingData.Items.Insert(ItemIndex, ListBox_DrawingCardList.Items[ItemSelectedIndex]);
 
                     ushort[] PreliminaryValues = XMLDocument.GetCardTypeDefault(CodingDataNewItem).Item2;
                     XMLDocument.DrawingData[ItemIndex] = new ushort[5] { CodingDataNewItem, PreliminaryValues[0], PreliminaryValues[1], PreliminaryValues[2], PreliminaryValues[3] };
-                    XMLDocument.DrawingData[ItemIndex + 1] = new ushort[5] { 4002, 0, 0, 0, 0 };
+                    XMLDocument.DrawingData[ItemIndex + 1] = new ushort[5] { Constants.CARD_STOP, 0, 0, 0, 0 };
                     XMLDocument.DrawingDataCount = ListBox_DrawingData.Items.Count;
                 }
                 else
@@ -272,7 +272,7 @@ namespace GarriNor
                     XMLDocument.DrawingDataCount = ListBox_DrawingData.Items.Count - 1;
                 }
             }
-            else if (DrawingDataInsertAtIndex > 0 && CodingDataNewItem != 4002)//exist Insert position
+            else if (DrawingDataInsertAtIndex > 0 && CodingDataNewItem != Constants.CARD_STOP)//exist Insert position
             {
                 ListBox_DrawingData.Items.RemoveAt(DrawingDataInsertAtIndex);
                 ListBox_DrawingData.Items.Insert(DrawingDataInsertAtIndex, ListBox_DrawingCardList.Items[ItemSelectedIndex]);
@@ -293,7 +293,7 @@ namespace GarriNor
 
                 // Insert mode removed the last item, so the placeholder is put back unless that
                 // item was the end card.
-                if (CodingDataLastItem != 4002) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
+                if (CodingDataLastItem != Constants.CARD_STOP) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
                 DrawingDataInsertAtIndex = -1;
             }
 
@@ -351,7 +351,7 @@ namespace GarriNor
 
             ListBox_DrawingData.SelectedIndex = -1;
             XMLDocument.DrawingData = new ushort[200][];
-            XMLDocument.DrawingData[0] = new ushort[5] { 4001, 0, 0, 0, 0 };
+            XMLDocument.DrawingData[0] = new ushort[5] { Constants.CARD_START, 0, 0, 0, 0 };
             XMLDocument.DrawingDataCount = 1;
 
             ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);
@@ -419,7 +419,7 @@ namespace GarriNor
                 DrawingDataInsertAtIndex = ItemSelectedIndex + 1;
 
                 // An end card is put back so it stays last.
-                if (Code == 4002) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingStopCard) });
+                if (Code == Constants.CARD_STOP) ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingStopCard) });
 
             }
 
@@ -469,7 +469,7 @@ namespace GarriNor
                     if (Read)
                     {
                         // The list is rebuilt only when the first entry is the start code 4001.
-                        if (XMLDocument.DrawingDataCount > 0 && XMLDocument.DrawingData[0][0] == 4001)
+                        if (XMLDocument.DrawingDataCount > 0 && XMLDocument.DrawingData[0][0] == Constants.CARD_START)
                         {
                             ListBox_DrawingData.Items.Clear();
                             ListBox_DrawingData.SelectedIndex = -1;
@@ -488,7 +488,7 @@ namespace GarriNor
 
                             // The placeholder and a grey Play follow unless the sequence ends with the
                             // end card, which makes Play ready once a serial number is known.
-                            if (XMLDocument.DrawingData[XMLDocument.DrawingDataCount - 1][0] != 4002)
+                            if (XMLDocument.DrawingData[XMLDocument.DrawingDataCount - 1][0] != Constants.CARD_STOP)
                             {
                                 ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
                                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DarkGray, Visibility.Visible, Visibility.Hidden);

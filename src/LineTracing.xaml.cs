@@ -98,7 +98,7 @@ namespace GarriNor {
             ushort[] usArray = Commands.ReadBuffer(args);
             // Entry 1 is read without a length check, so ReadBuffer must return at least two
             // entries. A value of 4002 returns the button to Play from any state.
-            if(usArray[1] == 4002) {
+            if(usArray[1] == Constants.CARD_STOP) {
                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), Colors.DeepSkyBlue, Visibility.Visible, Visibility.Hidden);
             }
         }

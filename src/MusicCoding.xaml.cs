@@ -117,7 +117,7 @@ namespace GarriNor
             // When the second word of a notification is 4002, the button returns to Play. GATT
             // notifications arrive off the UI thread, so ButtonContentUpdateDelegate marshals the
             // change.
-            if (cmdReads[1] == 4002)
+            if (cmdReads[1] == Constants.CARD_STOP)
             {
                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), System.Windows.Media.Colors.DeepSkyBlue, System.Windows.Visibility.Visible, System.Windows.Visibility.Hidden);
             }
