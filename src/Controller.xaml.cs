@@ -467,7 +467,7 @@ namespace GarriNor
             }
         }
 
-        private delegate void ImageMotionUpdateCallDelegate(byte inndex);
+        private delegate void ImageMotionUpdateCallDelegate(byte index);
         /// <summary>
         /// Starts a routine for 193-195 or clears routine state for 0; other values only subscribe.
         /// The reply handler is subscribed on the first call with a live device and a SerialNumber,
@@ -503,7 +503,7 @@ namespace GarriNor
 
                             if (index == 193)   // 하트비트
                             {
-                                Image_ControllerHearbeat.Opacity = 1.0;
+                                Image_ControllerHeartbeat.Opacity = 1.0;
 
                                 int onTime = 200;
                                 int periodTime = 1000;
@@ -584,7 +584,7 @@ namespace GarriNor
                         {
                             // Reached only with a live device and a SerialNumber; otherwise the
                             // flag keeps its value.
-                            Image_ControllerHearbeat.Opacity = 0.0;
+                            Image_ControllerHeartbeat.Opacity = 0.0;
                             Image_ControllerBike.Opacity = 0.0;
                             Image_ControllerRocket.Opacity = 0.0;
                             GattReadCharacteristicStart = false;
