@@ -2,11 +2,9 @@ using Microsoft.Win32;
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
-using Connections = GarriNor.BluetoothLEClass;
 
 namespace GarriNor
 {
@@ -61,9 +59,9 @@ namespace GarriNor
             XMLDocument.MusicData = new ushort[200][];
             XMLDocument.MusicDataCount = 0;
 
-            if (Connections.BluetoothLEDeviceName != null)
+            if (BluetoothLEClass.BluetoothLEDeviceName != null)
             {
-                Title = XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "MusicCoding_WindowTitle") + Connections.BluetoothLEDeviceName;
+                Title = XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "MusicCoding_WindowTitle") + BluetoothLEClass.BluetoothLEDeviceName;
             }
 
             // Play starts grey because the tune is still empty.
@@ -88,7 +86,7 @@ namespace GarriNor
             DispatcherThreadMusicCodingEvent.Stop();
             if (RegisteredOnReadCharacteristicValueChanged)
             {
-                Connections.ReadCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged;
+                BluetoothLEClass.ReadCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged;
                 await Commands.SetPauseToStepper();
             }
         }
@@ -145,7 +143,7 @@ namespace GarriNor
                 return;
             }
 
-            if (Stack_MusicCodingTooltip.Visibility == System.Windows.Visibility.Visible && (Connections.SerialNumber != null || text == null))
+            if (Stack_MusicCodingTooltip.Visibility == System.Windows.Visibility.Visible && (BluetoothLEClass.SerialNumber != null || text == null))
             {
                 Stack_MusicCodingTooltip.Visibility = System.Windows.Visibility.Hidden;
                 return;
@@ -176,7 +174,7 @@ namespace GarriNor
 
             // A play-ready colour is turned to DarkGray while no device is alive, so the click
             // handler treats the button as inactive.
-            if ((color == System.Windows.Media.Colors.DeepSkyBlue) && (Connections.BluetoothLEDeviceAlive == null))
+            if ((color == System.Windows.Media.Colors.DeepSkyBlue) && (BluetoothLEClass.BluetoothLEDeviceAlive == null))
             {
                 color = System.Windows.Media.Colors.DarkGray;
             }
@@ -207,9 +205,7 @@ namespace GarriNor
                 return;
             }
 
-            XMLDocument.DataCollectionModel cardCodingData = ListBox_MusicCodingCodingData.Items[indexCodingData] as XMLDocument.DataCollectionModel;
             XMLDocument.DataCollectionModel cardList = ListBox_MusicCodingCardList.Items[indexCardList] as XMLDocument.DataCollectionModel;
-            _ = XMLDocument.GetDataCollectionModelOidCode(cardCodingData);
             ushort oidCode = XMLDocument.GetDataCollectionModelOidCode(cardList);
 
             // This is the append path. The placeholder is replaced by the chosen card and a new
@@ -228,10 +224,10 @@ namespace GarriNor
                 ListBox_MusicCodingCodingData.Items.Insert(indexCodingData, ListBox_MusicCodingCardList.Items[indexCardList]);
                 ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
 
-                ushort[] an = XMLDocument.GetCardTypeDefault(oidCode).Item2;
+                ushort[] cardTypeDefault = XMLDocument.GetCardTypeDefault(oidCode).Item2;
                 // Each row holds five values: the card code and the four defaults for it. Index 3
                 // is the note length edited in the note panel.
-                XMLDocument.MusicData[indexCodingData] = new ushort[] { oidCode, an[0], an[1], an[2], an[3] };
+                XMLDocument.MusicData[indexCodingData] = new ushort[] { oidCode, cardTypeDefault[0], cardTypeDefault[1], cardTypeDefault[2], cardTypeDefault[3] };
                 XMLDocument.MusicDataCount = ListBox_MusicCodingCodingData.Items.Count - 1;
             }
             else if (MusicCodingDataInsertAtIndex > 0)
@@ -241,14 +237,14 @@ namespace GarriNor
 
                 ushort[][] temp = new ushort[200][];
                 ushort code = XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[MusicCodingDataInsertAtIndex] as XMLDocument.DataCollectionModel);
-                ushort[] an = XMLDocument.GetCardTypeDefault(code).Item2;
+                ushort[] cardTypeDefault = XMLDocument.GetCardTypeDefault(code).Item2;
 
                 // The order matters. The full copy comes first, then the new row goes in at the
                 // insert index, and then the old rows from that index on are copied one place
                 // higher, overwriting what the first copy put there.
                 Array.Copy(XMLDocument.MusicData, 0, temp, 0, XMLDocument.MusicDataCount);
 
-                temp[MusicCodingDataInsertAtIndex] = new ushort[] { code, an[0], an[1], an[2], an[3] };
+                temp[MusicCodingDataInsertAtIndex] = new ushort[] { code, cardTypeDefault[0], cardTypeDefault[1], cardTypeDefault[2], cardTypeDefault[3] };
                 Array.Copy(XMLDocument.MusicData, MusicCodingDataInsertAtIndex, temp, MusicCodingDataInsertAtIndex + 1, (XMLDocument.MusicDataCount - MusicCodingDataInsertAtIndex));
                 XMLDocument.MusicDataCount = ListBox_MusicCodingCodingData.Items.Count;
                 Array.Copy(temp, 0, XMLDocument.MusicData, 0, XMLDocument.MusicDataCount);
@@ -286,8 +282,7 @@ namespace GarriNor
                 return;
             }
             
-            (ushort CardType, ushort[] AnsType) = XMLDocument.GetCardTypeDefault(XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[ListBox_MusicCodingCodingData.SelectedIndex] as XMLDocument.DataCollectionModel))
-                ;
+            (ushort CardType, _) = XMLDocument.GetCardTypeDefault(XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[ListBox_MusicCodingCodingData.SelectedIndex] as XMLDocument.DataCollectionModel));
 
             DispatcherImageMusicCodingEditMusicNote(CardType);
         }
@@ -390,13 +385,11 @@ namespace GarriNor
                 // open in the note panel, or else the selected row.
                 int index = ListBox_MusicCodingCodingData.Items.Count - 1;
                 int value = (MusicCodingMusicNoteSelectedIndex != -1) ? MusicCodingMusicNoteSelectedIndex : ListBox_MusicCodingCodingData.SelectedIndex;
-                string testString = Path.GetFileName(((XMLDocument.DataCollectionModel)ListBox_MusicCodingCodingData.Items[index]).Path.ToString());
 
                 if (value == index)
                 {
                     ListBox_MusicCodingCodingData.Items.RemoveAt(index);
                     ListBox_MusicCodingCodingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.MusicCodingAddCard) });
-                    _ = XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[index] as XMLDocument.DataCollectionModel);
                     XMLDocument.MusicData[index] = new ushort[5]; // Number of elements including those with default.
                     XMLDocument.MusicDataCount = ListBox_MusicCodingCodingData.Items.Count - 1;
                 }
@@ -465,8 +458,7 @@ namespace GarriNor
                 if (MusicCodingMusicNoteSelectedIndex == -1 && CardType == Constants.CARD_MUSICNOTE)
                 {
                     MusicCodingMusicNoteSelectedIndex = ListBox_MusicCodingCodingData.SelectedIndex;
-                    ushort selected = 0;
-                    selected = XMLDocument.MusicData[MusicCodingMusicNoteSelectedIndex][3];
+                    ushort selected = XMLDocument.MusicData[MusicCodingMusicNoteSelectedIndex][3];
 
                     Stack_MusicNote.Visibility = System.Windows.Visibility.Visible;
                     // Dimmed because save, open and export are refused while the panel is open.
@@ -530,8 +522,7 @@ namespace GarriNor
                 return;
             }
 
-            (ushort CardType, ushort[] AnsType) = XMLDocument.GetCardTypeDefault(XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[ListBox_MusicCodingCodingData.SelectedIndex] as XMLDocument.DataCollectionModel))
-                ;
+            (ushort CardType, _) = XMLDocument.GetCardTypeDefault(XMLDocument.GetDataCollectionModelOidCode(ListBox_MusicCodingCodingData.Items[ListBox_MusicCodingCodingData.SelectedIndex] as XMLDocument.DataCollectionModel));
 
             DispatcherImageMusicCodingEditMusicNote(CardType);
         }
@@ -704,7 +695,7 @@ namespace GarriNor
                             XMLDocument.MusicDataCount = rows;
 
                             // An opened tune is ready to play once a serial number is known.
-                            if (Connections.SerialNumber != null)
+                            if (BluetoothLEClass.SerialNumber != null)
                             {
                                 ButtonContentUpdateDelegate(XMLDocument.GetXmlString(XMLDocument.XmlLanguageDocument, "name", "Button_Play"), System.Windows.Media.Colors.DeepSkyBlue, System.Windows.Visibility.Visible, System.Windows.Visibility.Hidden);
                             }
@@ -773,10 +764,10 @@ namespace GarriNor
             // The button's background colour is the play state. DeepSkyBlue means ready to play,
             // BlueViolet means playing, and any other colour makes a click do nothing. Changing
             // the colours passed to ButtonContentUpdateDelegate changes what a click does.
-            var cover = (Button_MusicCodingPlay.Background as System.Windows.Media.SolidColorBrush);
-            if (cover.Color == System.Windows.Media.Brushes.DeepSkyBlue.Color)
+            var brush = (Button_MusicCodingPlay.Background as System.Windows.Media.SolidColorBrush);
+            if (brush.Color == System.Windows.Media.Brushes.DeepSkyBlue.Color)
             {
-                if (Connections.SerialNumber != null)
+                if (BluetoothLEClass.SerialNumber != null)
                 {
                     // The flag keeps the handler from being attached twice, which would run it
                     // twice per notification. It also tells the close handler whether to detach
@@ -784,7 +775,7 @@ namespace GarriNor
                     if (!RegisteredOnReadCharacteristicValueChanged)
                     {
                         RegisteredOnReadCharacteristicValueChanged = true;
-                        Connections.ReadCharacteristic.ValueChanged += OnReadCharacteristicValueChanged;
+                        BluetoothLEClass.ReadCharacteristic.ValueChanged += OnReadCharacteristicValueChanged;
                     }
 
                     // The button switches to Stop only if the command reports success. Otherwise
@@ -802,7 +793,7 @@ namespace GarriNor
                     TextBoxTooltipDelegate(text);
                 }
             }
-            else if (cover.Color == System.Windows.Media.Brushes.BlueViolet.Color)
+            else if (brush.Color == System.Windows.Media.Brushes.BlueViolet.Color)
             {
                 // In the same way, a failed pause leaves the button in the playing state.
                 if (await Commands.SetPause())
