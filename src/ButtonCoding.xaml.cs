@@ -333,14 +333,11 @@ namespace GarriNor
                 int itemsIndex = this.ListBox_ButtonCodingCodingData.Items.Count - 1;
                 int selectedIndex = this.ListBox_ButtonCodingCodingData.SelectedIndex;
 
-                string? path = Path.GetFileName(((DataCollectionModel)this.ListBox_ButtonCodingCodingData.Items[itemsIndex]).Path.ToString());
-
                 if (selectedIndex == itemsIndex)
                 {
                     this.ListBox_ButtonCodingCodingData.Items.RemoveAt(itemsIndex);
                     this.ListBox_ButtonCodingCodingData.Items.Add(new DataCollectionModel() { Path = new Uri(Constants.ButtonCodingAddCard) });
 
-                    ushort codingLogsOidCode = XMLDocument.GetDataCollectionModelOidCode((DataCollectionModel)this.ListBox_ButtonCodingCodingData.Items[itemsIndex]);
                     XMLDocument.ButtonCodingData[itemsIndex] = new ushort[5];
                     XMLDocument.ButtonCodingDataCount = this.ListBox_ButtonCodingCodingData.Items.Count - 1;        // ButtonCodingDataCount before AddCard
                 }

@@ -563,8 +563,6 @@ public partial class CardCoding
                 ListBox_CardCodingCodingData.Items.Add(
                     new XMLDocument.DataCollectionModel { Path = new Uri(Constants.CardCodingAddCard) });
 
-                var oid = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)
-                    ListBox_CardCodingCodingData.Items[count1]);
                 if (!FunctionCodingAlive && FunctionCodingIndex == -1 && MusicCodingAlive == -1)
                 {
                     XMLDocument.CodingData[count1] = new ushort[5];
@@ -1480,9 +1478,9 @@ public partial class CardCoding
         if (FunctionCodingAlive || MusicCodingAlive != -1 || CardCodingMusicNoteSelectedIndex != -1) return;
 
         // The background is always a SolidColorBrush set by ButtonContentUpdateDelegate.
-        var v = (SolidColorBrush)Button_CardCodingPlay.Background;
+        var brush = (SolidColorBrush)Button_CardCodingPlay.Background;
 
-        if (v.Color == Brushes.DeepSkyBlue.Color) // 執行命令
+        if (brush.Color == Brushes.DeepSkyBlue.Color) // 執行命令
         {
             if (BluetoothLEClass.SerialNumber != null)
             {
@@ -1505,7 +1503,7 @@ public partial class CardCoding
                 TextBoxTooltipDelegate(text);
             }
         }
-        else if (v.Color == Brushes.BlueViolet.Color) // 停止執行
+        else if (brush.Color == Brushes.BlueViolet.Color) // 停止執行
         {
             if (await Commands.SetPause())
                 ButtonContentUpdateDelegate(

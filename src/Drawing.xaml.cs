@@ -88,7 +88,7 @@ namespace GarriNor
 
             if (RegisteredOnReadCharacteristicValueChanged)
             {
-                BluetoothLEClass.ReadCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged; ;
+                BluetoothLEClass.ReadCharacteristic.ValueChanged -= OnReadCharacteristicValueChanged;
                 await Commands.SetPauseToStepper();
             }
         }
@@ -374,8 +374,6 @@ namespace GarriNor
                 {
                     ListBox_DrawingData.Items.RemoveAt(ItemIndex);
                     ListBox_DrawingData.Items.Add(new XMLDocument.DataCollectionModel { Path = new Uri(Constants.DrawingAddCard) });
-
-                    ushort Code = XMLDocument.GetDataCollectionModelOidCode((XMLDocument.DataCollectionModel)ListBox_DrawingData.Items[ItemIndex]);
 
                     XMLDocument.DrawingData[ItemIndex] = new ushort[5];
                     XMLDocument.DrawingDataCount = ListBox_DrawingData.Items.Count - 1;
