@@ -54,15 +54,14 @@ namespace GarriNor
 
             if (m_Data != null)
             {
-                byte m_Header = m_Data[0];
                 byte IDNumber = m_Data[3];
 
                 // A 0xC1 packet must be at least 10 bytes long. The card colour is byte 7, and the
                 // card code is bytes 8 and 9, big-endian. For example, 0x0F, 0xA1 gives 4001.
                 if (IDNumber == 0xC1)
                 {
-                    int m_CardColorData = (int)((int)m_Data[7]);
-                    int m_CardNameData = (int)(((int)m_Data[8] << 8) | (int)m_Data[9]);
+                    int m_CardColorData = m_Data[7];
+                    int m_CardNameData = (m_Data[8] << 8) | m_Data[9];
 
                     return new ushort[] { (ushort)m_CardColorData, (ushort)m_CardNameData };
                 }
@@ -85,13 +84,13 @@ namespace GarriNor
             var m_DataLength = 7 + (6 * XMLDocument.CodingDataCount);
 
             Byte[] header = new Byte[] {
-                (byte)0xA1,
-                (byte)0x00,
-                (byte)0x00,
-                (byte)0xC1,
+                0xA1,
+                0x00,
+                0x00,
+                0xC1,
                 (byte)(m_DataLength >> 8),
                 (byte)(m_DataLength & 0xFF),
-                (byte)0x01
+                0x01
                 };
 
             var sendBuf = new Byte[m_DataLength];
@@ -129,7 +128,7 @@ namespace GarriNor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -144,13 +143,13 @@ namespace GarriNor
             var m_DataLength = 7 + (6 * XMLDocument.ButtonCodingDataCount);
 
             Byte[] header = new Byte[] {
-                (byte)0xA1,
-                (byte)0x00,
-                (byte)0x00,
-                (byte)0xC1,
+                0xA1,
+                0x00,
+                0x00,
+                0xC1,
                 (byte)(m_DataLength >> 8),
                 (byte)(m_DataLength & 0xFF),
-                (byte)0x01
+                0x01
                 };
 
             var sendBuf = new Byte[m_DataLength];
@@ -177,7 +176,7 @@ namespace GarriNor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -192,13 +191,13 @@ namespace GarriNor
             var m_DataLength = 7 + 6 * XMLDocument.DrawingDataCount;
 
             Byte[] header = new Byte[] {
-                (byte)0xA1,
-                (byte)0x00,
-                (byte)0x00,
-                (byte)0xC1,
+                0xA1,
+                0x00,
+                0x00,
+                0xC1,
                 (byte)(m_DataLength >> 8),
                 (byte)(m_DataLength & 0xFF),
-                (byte)0x01
+                0x01
                 };
 
             var sendBuf = new Byte[m_DataLength];
@@ -225,7 +224,7 @@ namespace GarriNor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -244,13 +243,13 @@ namespace GarriNor
             var HeaderID = FunctionCodingIndex == 0 ? (byte)0xF1 : (byte)0xF2;
 
             Byte[] header = new Byte[] {
-                (byte)0xA2,
-                (byte)0x00,
-                (byte)0x00,
-                (byte)0xC1,
+                0xA2,
+                0x00,
+                0x00,
+                0xC1,
                 (byte)(m_DataLength >> 8),
                 (byte)(m_DataLength & 0xFF),
-                (byte)HeaderID
+                HeaderID
                 };
 
             var sendBuf = new Byte[m_DataLength];
@@ -279,7 +278,7 @@ namespace GarriNor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
@@ -334,13 +333,13 @@ namespace GarriNor
             var m_DataLength = 7 + (6 * XMLDocument.MusicDataCount);
 
             Byte[] header = new Byte[] {
-                (byte)0xA3,
-                (byte)0xA3,
-                (byte)0x00,
-                (byte)0xC1,
+                0xA3,
+                0xA3,
+                0x00,
+                0xC1,
                 (byte)(m_DataLength >> 8),
                 (byte)(m_DataLength & 0xFF),
-                (byte)0x01
+                0x01
                 };
 
             var sendBuf = new Byte[m_DataLength];
@@ -375,7 +374,7 @@ namespace GarriNor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             return false;
         }
@@ -401,7 +400,7 @@ namespace GarriNor
                     await BluetoothLEClass.GattFastWriteCharacteristic(new Byte[] { 0xA0, 0x00, 0x00, 0xC0, 0x00, 0x07, 0x00 });
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             return true;
         }

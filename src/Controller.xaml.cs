@@ -84,9 +84,9 @@ namespace GarriNor
 
             if (data != null)
             {
-                var srcId = (byte)data[0];      // src
-                var dstId = (byte)data[3];      // dst
-                var cmdId = (byte)data[6];      // cmd
+                var srcId = data[0];      // src
+                var dstId = data[3];      // dst
+                var cmdId = data[6];      // cmd
 
                 // Only replies with the same src and dst pair as the routine commands (0xA7 to
                 // 0xC0) are considered.
@@ -248,17 +248,17 @@ namespace GarriNor
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 // 드래그 중
-                double gridX = (double)68; // 컨트롤러 영역의 X 시작 좌표
+                double gridX = 68; // 컨트롤러 영역의 X 시작 좌표
                 // The offsets cancel, leaving deltaX = pointer X - 135 and deltaY = pointer Y -
                 // 315. That point is the centre of both the knob (Margin 110,290 plus half of 50)
                 // and the circle (Margin 60,240 plus half of 150), and maxRadius 75 is half the
                 // circle's width. Moving either element in XAML means changing these numbers.
-                double gridY = (double)246; // 컨트롤러 영역의 Y 시작 좌표
+                double gridY = 246; // 컨트롤러 영역의 Y 시작 좌표
                 double gridClientX = controllerPos.X - gridX;
                 double gridClientY = controllerPos.Y - gridY;
 
                 // 이동할 영역의 원 반지름 (드래그 가능 반지름)
-                double maxRadius = (double)75;
+                double maxRadius = 75;
 
                 // 드래그할 영역의 원 중심점
                 double centerX = 110 - gridX + 25;

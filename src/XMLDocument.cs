@@ -162,7 +162,7 @@ namespace GarriNor
                 // Distance goes into slots 3 and 4 as a high and a low byte. For example, Distance
                 // 6 gives slot 3 = 0 and slot 4 = 6.
                 ushort dis = ushort.Parse(attribute2.Value);
-                data[3] = (byte)((dis >> 8) & 0xff); ;
+                data[3] = (byte)((dis >> 8) & 0xff);
                 data[4] = (byte)(dis & 0xff);
             }
             attribute2 = item.Attribute("Angle");
@@ -772,7 +772,7 @@ namespace GarriNor
                     else
                     {
                         firstLevel = new("Activity",
-                            new XAttribute("Music".ToString(), MusicData[blockIndex][0].ToString()),       // XML attribute
+                            new XAttribute("Music", MusicData[blockIndex][0].ToString()),       // XML attribute
                             new XAttribute("Card", name),                       // XML attribute Card
                             new XAttribute(attribute[0], value[0].ToString()),  // XML attribute
                             new XAttribute(attribute[1], value[1].ToString())  // XML attribute
