@@ -161,7 +161,7 @@ namespace GarriNor {
         }
 
         private void DeviceListUpdateDelegate(DeviceInformation added, DeviceInformationUpdate updated, string removedId) {
-            if(base.Dispatcher.CheckAccess() == false) {
+            if(!Dispatcher.CheckAccess()) {
                 DeviceListUpdateCallDelegate Delegate = new DeviceListUpdateCallDelegate(DeviceListUpdateDelegate);
                 this.Dispatcher.Invoke(Delegate, new object[] { added, updated, removedId });
             }
@@ -193,7 +193,7 @@ namespace GarriNor {
         }
 
         private void TextBoxStatusDelegate(string text) {
-            if(base.Dispatcher.CheckAccess() == false) {
+            if(!Dispatcher.CheckAccess()) {
                 TextBoxStatusCallDelegate Delegate = new TextBoxStatusCallDelegate(TextBoxStatusDelegate);
                 this.Dispatcher.Invoke(Delegate, new object[] { text });
             }

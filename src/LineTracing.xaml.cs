@@ -65,7 +65,7 @@ namespace GarriNor {
         }
 
         private void OnLineTracingEvent(object sender, EventArgs e) {
-            if(base.Dispatcher.CheckAccess() != false) {
+            if(Dispatcher.CheckAccess()) {
                 if(DispatcherThreadLineTracingEventTick == false) {
                     DispatcherThreadLineTracingEventTick = true;
                 }
@@ -73,7 +73,7 @@ namespace GarriNor {
                     DispatcherThreadLineTracingEventTick = false;
                 }
 
-                if(base.Dispatcher.CheckAccess() != false) {
+                if(Dispatcher.CheckAccess()) {
                     // Acts only on transitions, so the icon and button are not reset on every
                     // tick. Going online needs both a live device and a serial number, and going
                     // offline needs both to be null. Any mix of the two leaves the current state
@@ -110,7 +110,7 @@ namespace GarriNor {
         /// </summary>
         private void TextBoxTooltipDelegate(string text) {
             // Calls from other threads are re-invoked synchronously on the dispatcher.
-            if(base.Dispatcher.CheckAccess() == false) {
+            if(!Dispatcher.CheckAccess()) {
                 TextBoxTooltipCallDelegate Delegate = new TextBoxTooltipCallDelegate(TextBoxTooltipDelegate);
                 this.Dispatcher.Invoke(Delegate, new object[] { text });
             }
@@ -136,7 +136,7 @@ namespace GarriNor {
         /// gray means inactive. The click handler reads the colour back.
         /// </summary>
         private void ButtonContentUpdateDelegate(string text, Color color, Visibility v1, Visibility v2) {
-            if(base.Dispatcher.CheckAccess() == false) {
+            if(!Dispatcher.CheckAccess()) {
                 ButtonContentUpdateCallDelegate Delegate = new ButtonContentUpdateCallDelegate(ButtonContentUpdateDelegate);
                 this.Dispatcher.Invoke(Delegate, new object[] { text, color, v1, v2 });
             }

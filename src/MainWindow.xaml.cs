@@ -54,7 +54,7 @@ namespace GarriNor {
         private void OnMainEvent(object sender, EventArgs e) {
             // Changes the icon only on transitions. If only one of the device or the serial number
             // is null, the icon stays as it is.
-            if(base.Dispatcher.CheckAccess() != false) {
+            if(Dispatcher.CheckAccess()) {
                 if(BluetoothLEIconAlive == false &&
                         BluetoothLEClass.BluetoothLEDeviceAlive != null && BluetoothLEClass.SerialNumber != null) {
                     BluetoothLEIconAlive = true;
