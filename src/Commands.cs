@@ -7,7 +7,6 @@ using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Foundation;
 using Windows.Storage.Streams;
-using System.Security.AccessControl;
 using System.IO;
 using Buffer = System.Buffer;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace GarriNor
 {
