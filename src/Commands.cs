@@ -418,9 +418,9 @@ namespace GarriNor
             byte by = Data[0];
             int IDNumber = Data[3];
             _ = Data[6];
-            // The reply is accepted only when it echoes 0xA1 (161) in byte 0 and 0xB0 (176) in
-            // byte 3, as sent by GetVersion.
-            if (by != 161 || IDNumber != 176)
+            // The reply is accepted only when it echoes 0xA1 in byte 0 and 0xB0 in byte 3, as sent
+            // by GetVersion.
+            if (by != 0xA1 || IDNumber != 0xB0)
             {
                 return false;
             }
@@ -457,13 +457,13 @@ namespace GarriNor
                 array3[1] = Data[8];
                 // The result reads as bytes 7 and 8, then '-', then bytes 19 and 20, then 'C'. It
                 // ends in 'D' instead when bytes 9 and 10 are "A0".
-                array3[2] = 45;
+                array3[2] = (byte)'-';
                 array3[3] = Data[19];
                 array3[4] = Data[20];
-                array3[5] = 67;
-                if (Data[9] == 65 && Data[10] == 48)
+                array3[5] = (byte)'C';
+                if (Data[9] == 'A' && Data[10] == '0')
                 {
-                    array3[5] = 68;
+                    array3[5] = (byte)'D';
                 }
                 BluetoothLEClass.ModelNumber = Encoding.UTF8.GetString(array3, 0, 6);
             }
